@@ -11,6 +11,7 @@ using FarseerPhysics.Dynamics.Contacts;
 using System;
 using System.Diagnostics;
 using System.Collections.Generic;
+using Nuclex.Input;
 
 namespace Afterdeath
 {

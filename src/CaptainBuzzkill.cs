@@ -56,11 +56,11 @@ namespace Afterdeath
 
             this.cameraBoundMin = cameraBoundMin - new Vector2(40f, 120f);
             this.cameraBoundMax = cameraBoundMax + Vector2.One * 40f;
-            u = position;
+            spawnPosition = position;
             this.textureSheet = textureSheet;
             this.buzzkillTextures = buzzkillTextures;
             this.textureLookup = textureLookup;
-            ac = 0.09f;
+            frameTime = 0.09f;
             currentTexture = 0;
 
             //sounds
@@ -76,7 +76,7 @@ namespace Afterdeath
             //if Buzzkill touches an object with userdata "death" or z "death" ignore the movement limit
             if (!puppet && fix2.Body.UserData != null && fix2.Body.UserData.Equals("death"))
             {
-                z = 0;
+                stateTime = 0;
                 disableCharacter();
                 updateDeathCount = true;
                 CharActivity = Activity.Death;
@@ -119,7 +119,7 @@ namespace Afterdeath
         {
             if (!puppet && fix2.Body.UserData != null && fix2.Body.UserData.Equals("death"))
             {
-                z = 0;
+                stateTime = 0;
                 disableCharacter();
                 updateDeathCount = true;
                 CharActivity = Activity.Death;
@@ -131,7 +131,7 @@ namespace Afterdeath
         {
             if (!puppet && fix2.Body.UserData!=null && fix2.Body.UserData.Equals("death"))
             {
-                z = 0;
+                stateTime = 0;
                 disableCharacter();
                 updateDeathCount = true;
                 CharActivity = Activity.Death;
@@ -155,7 +155,7 @@ namespace Afterdeath
                 {
 
                     CharActivity = Activity.Jump;
-                    z = 0;
+                    stateTime = 0;
                     JumpCount++;
                     Global.playerProgress.totalJumps++;
                     doubleJump--;
@@ -170,7 +170,7 @@ namespace Afterdeath
                         Vector2 rightStick = input.getRightStick(ControllingPlayer);
 
                         //left disabled
-                        if (aa || ab)
+                        if (onLeftWall || onRightWall)
                         {
                             leftStick = Vector2.UnitX * leftStick.X + Vector2.UnitY;
                         }
@@ -193,7 +193,7 @@ namespace Afterdeath
 
 
                     //impose no up down jump against the wall
-                    if ((aa && jumpImpulse.X <= 0) || (ab && jumpImpulse.X >= 0))
+                    if ((onLeftWall && jumpImpulse.X <= 0) || (onRightWall && jumpImpulse.X >= 0))
                     {
                         Trace.WriteLine("wall imposition");
                         jumpImpulse.X = 0;
@@ -216,7 +216,7 @@ namespace Afterdeath
                 {
 
                     calculateHorSpeedLimit();
-                    z = 0;
+                    stateTime = 0;
                     JumpCount++;
                     Global.playerProgress.totalJumps++;
                     CharActivity = Activity.Jump;
@@ -232,7 +232,7 @@ namespace Afterdeath
 
                         jumpImpulse.Y = -wallJumpConstant.Y - leftStick.Y * wallJumpConstantY.Y;
 
-                        if (ab)
+                        if (onRightWall)
                         {
                             if (leftStick.X < 0)
                                 jumpImpulse.X = -wallJumpConstant.X + leftStick.X * wallJumpConstantX.X;
@@ -240,7 +240,7 @@ namespace Afterdeath
                                 jumpImpulse.X = -wallJumpConstant.X + leftStick.X * wallJumpConstantX.X/4;
 
                         }
-                        else if (aa)
+                        else if (onLeftWall)
                         {
                             if (leftStick.X > 0)
                                 jumpImpulse.X = wallJumpConstant.X + leftStick.X * wallJumpConstantX.X;
@@ -280,8 +280,8 @@ namespace Afterdeath
                     brakeTime = 1.1f;
                     disableBrake();
                 }
-                z = 0;
-                if (!ab)
+                stateTime = 0;
+                if (!onRightWall)
                 {
                     //run
                     if (input.IsInputRun(ControllingPlayer))
@@ -318,8 +318,8 @@ namespace Afterdeath
                     brakeTime = 1.1f;
                     disableBrake();
                 }
-                z = 0;
-                if (!aa)
+                stateTime = 0;
+                if (!onLeftWall)
                 {
                     //runleft
                     if (input.IsInputRun(ControllingPlayer))
@@ -365,7 +365,7 @@ namespace Afterdeath
 
         public override void Update(InputState input, GameTime gameTime, ExtendedPlayerIndex? ControllingPlayer)
         {
-            pingContacts(world, w + ConvertUnits.ToSimUnits(4));
+            pingContacts(world, wheelRadius + ConvertUnits.ToSimUnits(4));
             
             if (undeath)
             {
@@ -414,7 +414,7 @@ namespace Afterdeath
             //reset conditions
             if (input.IsReset(ControllingPlayer) || Position.X<cameraBoundMin.X || Position.X>cameraBoundMax.X || Position.Y<cameraBoundMin.Y || Position.Y>cameraBoundMax.Y)
             {
-                z = 0.5f;
+                stateTime = 0.5f;
                 CharActivity = Activity.Death;
                 updateDeathCount = true;
             }
@@ -442,7 +442,7 @@ namespace Afterdeath
                         }
 
                         //play idle animation at the right moment
-                        z += (float)gameTime.ElapsedGameTime.TotalSeconds;
+                        stateTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
 
                         if (gameTime.TotalGameTime.TotalSeconds % 0.5f > 0.25)
                         {
@@ -459,7 +459,7 @@ namespace Afterdeath
                         HandleRunning(input, ControllingPlayer);
                         HandleJumping(input, gameTime, ControllingPlayer);
 
-                        if (z > idleMaxTime)
+                        if (stateTime > idleMaxTime)
                         {
                             CharActivity = Activity.Idle;
                         }
@@ -532,11 +532,11 @@ namespace Afterdeath
                                 CharActivity = Activity.Slide;
                                 slideTime = 0;
                                 Trace.WriteLine("Activityr:    " + CharActivity.ToString());
-                                if (aa)
+                                if (onLeftWall)
                                 {
                                     body.Rotation = 0.35f;
                                 }
-                                else if (ab)
+                                else if (onRightWall)
                                 {
                                     body.Rotation = -0.35f;
                                 }
@@ -591,11 +591,11 @@ namespace Afterdeath
                         {
                             CharActivity = Activity.Slide;
                             slideTime = 0;
-                            if (aa)
+                            if (onLeftWall)
                             {
                                 body.Rotation = 0.35f;
                             }
-                            else if (ab)
+                            else if (onRightWall)
                             {
                                 body.Rotation = -0.35f;
                             }
@@ -685,11 +685,11 @@ namespace Afterdeath
                             {
                                 CharActivity = Activity.Slide;
                                 slideTime = 0;
-                                if (aa)
+                                if (onLeftWall)
                                 {
                                     body.Rotation = 0.35f;
                                 }
-                                else if (ab)
+                                else if (onRightWall)
                                 {
                                     body.Rotation = -0.35f;
                                 }
@@ -787,20 +787,20 @@ namespace Afterdeath
                             buzzkillDeathSound.Play();
                         }
 
-                        if (z < 0.12f)
+                        if (stateTime < 0.12f)
                         {
                             deathAnimation = 18;
-                            z += (float)gameTime.ElapsedGameTime.TotalSeconds;
+                            stateTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
                         }
-                        else if (z < 0.24f)
+                        else if (stateTime < 0.24f)
                         {
                             deathAnimation = 19;
-                            z += (float)gameTime.ElapsedGameTime.TotalSeconds;
+                            stateTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
                         }
-                        else if (z < 0.36f)
+                        else if (stateTime < 0.36f)
                         {
                             deathAnimation = 20;
-                            z += (float)gameTime.ElapsedGameTime.TotalSeconds;
+                            stateTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
                         }
                         else
                         {
@@ -817,7 +817,7 @@ namespace Afterdeath
         {
             if (Enabled)
             {
-                if (currentTexture < 2 || drawLeft || ((aa) && OnWall))
+                if (currentTexture < 2 || drawLeft || ((onLeftWall) && OnWall))
                 {
                     spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X),
                             (int)ConvertUnits.ToDisplayUnits(body.Position.Y), 64, 96), buzzkillTextures[currentTexture], Color.White,
@@ -825,7 +825,7 @@ namespace Afterdeath
                             SpriteEffects.None, 0.74f);
                     return;
                 }
-                else if (!(drawLeft) || ((ab) && OnWall))
+                else if (!(drawLeft) || ((onRightWall) && OnWall))
                 {
                     spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X),
                             (int)ConvertUnits.ToDisplayUnits(body.Position.Y), 64, 96), buzzkillTextures[currentTexture], Color.White,

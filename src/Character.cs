@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
@@ -10,13 +9,9 @@ using FarseerPhysics.Factories;
 using FarseerPhysics.Collision;
 using FarseerPhysics.Dynamics.Contacts;
 using Nuclex.Input;
-using Nuclex.UserInterface;
-using Nuclex.UserInterface.Controls.Desktop;
-using Nuclex.UserInterface.Visuals.Flat;
 using Microsoft.Xna.Framework.Media;
 using Krypton;
 using Krypton.Lights;
-using Krypton.Occluders;
 using FuncWorks.XNA.XTiled;
 
 namespace Afterdeath {

@@ -139,7 +139,7 @@ namespace Afterdeath
         {
             // write the information into a file checking lastdata to make
             // sure it wont write the same parameters in a row
-            StreamWriter objWriter = new StreamWriter(Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + "\\Content\\Levels\\" + this.selectedWorld + "\\" + this.selectedLevel + ".txt"), true);
+            StreamWriter objWriter = new StreamWriter(Path.Combine(Path.GetDirectoryName(typeof(Global).Assembly.Location) + "\\Content\\Levels\\" + this.selectedWorld + "\\" + this.selectedLevel + ".txt").Replace('\\', Path.DirectorySeparatorChar), true);
             try
             {
                 for (int i=0; i < this.gamePadStateList.Count; i++)
@@ -172,9 +172,9 @@ namespace Afterdeath
         public void ReadInputFromFile(string character)
         {
             // read the input into arrays of gamepad state
-            if (System.IO.File.Exists(Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + "\\Content\\Levels\\" + this.selectedWorld + "\\" + this.selectedLevel + character.ToString() + ".txt")))
+            if (System.IO.File.Exists(Path.Combine(Path.GetDirectoryName(typeof(Global).Assembly.Location) + "\\Content\\Levels\\" + this.selectedWorld + "\\" + this.selectedLevel + character.ToString() + ".txt").Replace('\\', Path.DirectorySeparatorChar)))
             {
-                filedata = System.IO.File.ReadAllLines(Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + "\\Content\\Levels\\" + this.selectedWorld + "\\" + this.selectedLevel + character.ToString() + ".txt"));
+                filedata = System.IO.File.ReadAllLines(Path.Combine(Path.GetDirectoryName(typeof(Global).Assembly.Location) + "\\Content\\Levels\\" + this.selectedWorld + "\\" + this.selectedLevel + character.ToString() + ".txt").Replace('\\', Path.DirectorySeparatorChar));
 
                 for (int i = 0; i < (filedata.Length - 1); ++i)
                 {

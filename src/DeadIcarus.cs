@@ -23,6 +23,7 @@ using FarseerPhysics.Factories;
 using FarseerPhysics;
 
 using EasyStorage;
+using Nuclex.Input;
 
 namespace Afterdeath
 {
@@ -160,13 +161,13 @@ namespace Afterdeath
             this.textureSheet = textureSheet;
             this.textureLookup = textureLookup;
 
-            u = position;
+            spawnPosition = position;
             JumpTime = 0;
             SepTime = 0;
             BrakeTime = 0;
-            // Walk advances a frame each time animTime passes ac, so 0.15 gives about 6.7 frames
-            // per second; Run compares against ac / 2.
-            ac = 0.15f;
+            // Walk advances a frame each time animTime passes frameTime, so 0.15 gives about 6.7 frames
+            // per second; Run compares against frameTime / 2.
+            frameTime = 0.15f;
 
             //TEXTURES
             //0-standing1
@@ -252,9 +253,9 @@ namespace Afterdeath
             if (fix2.Body.UserData != null && fix2.Body.UserData.Equals("death"))
             {
                 // Here the death only disables the character and sets the state; the counters and
-                // the reset wait for the Death case in Update, where z starting at 0 gives a 0.4 s
+                // the reset wait for the Death case in Update, where stateTime starting at 0 gives a 0.4 s
                 // delay before levelReset.
-                z = 0;
+                stateTime = 0;
                 disableCharacter();
                 updateDeathCount = true;
                 CharActivity = Activity.Death;
@@ -304,7 +305,7 @@ namespace Afterdeath
         {
             if (fix2.Body.UserData != null && fix2.Body.UserData.Equals("death"))
             {
-                z = 0;
+                stateTime = 0;
                 disableCharacter();
                 updateDeathCount = true;
                 CharActivity = Activity.Death;
@@ -322,7 +323,7 @@ namespace Afterdeath
         {
             if (fix2.Body.UserData != null && fix2.Body.UserData.Equals("death"))
             {
-                z = 0;
+                stateTime = 0;
                 disableCharacter();
                 updateDeathCount = true;
                 CharActivity = Activity.Death;
@@ -344,7 +345,7 @@ namespace Afterdeath
         #region Additional protected region
 
         /// <summary>
-        /// Only a fresh press counts, and it zeroes z, which also restarts the idle countdown. From
+        /// Only a fresh press counts, and it zeroes stateTime, which also restarts the idle countdown. From
         /// Run the jump skips Prejump and goes straight to Jump with the motor still running, so
         /// there is no charge from holding the button. From the other grounded states the motor
         /// stops and Prejump lets a held button build up JumpTime.
@@ -355,7 +356,7 @@ namespace Afterdeath
             {
                 if (CharActivity == Activity.Run)
                 {
-                    z = 0;
+                    stateTime = 0;
                     jumpPress = true;
                     JumpCount++;
                     Global.playerProgress.totalJumps++;
@@ -363,7 +364,7 @@ namespace Afterdeath
                     return;
                 }
                 CharActivity = Activity.Prejump;
-                z = 0;
+                stateTime = 0;
                 jumpPress = true;
                 setMotorSpeed(0);
                 JumpCount++;
@@ -382,7 +383,7 @@ namespace Afterdeath
             if (input.IsInputNewJump(ControllingPlayer))
             {
                 calculateHorSpeedLimit();
-                z = 0;
+                stateTime = 0;
                 glidePressTime = 0;
                 CharActivity = Activity.Fall;
                 offset = 0;
@@ -403,14 +404,14 @@ namespace Afterdeath
                     // The right wall is tested before the left. With neither flag set, as in the
                     // grace period after leaving a wall, the push follows the sign of the stick:
                     // stick X -0.5 gives -190 - 60 = -250.
-                    if (OnRightWall)
+                    if (onRightWall)
                     {
                         if (direction.X == 0)
                             jumpImpulse.X = -wallJumpConstant.X / 2;
                         else
                             jumpImpulse.X = -wallJumpConstant.X - direction.X * wallJumpConstantX.X;
                     }
-                    else if (OnLeftWall)
+                    else if (onLeftWall)
                     {
                         if (direction.X == 0)
                             jumpImpulse.X = wallJumpConstant.X / 2;
@@ -491,11 +492,11 @@ namespace Afterdeath
                     // Pressing into a touched wall adds only 40 toward it. Otherwise airForce
                     // (1200) is added only while horizontal speed is under 90, which caps glide
                     // speed.
-                    if (OnLeftWall && direction < 0)
+                    if (onLeftWall && direction < 0)
                     {
                         body.ApplyForce(Vector2.UnitX * -40);
                     }
-                    else if (OnRightWall && direction > 0)
+                    else if (onRightWall && direction > 0)
                     {
                         body.ApplyForce(Vector2.UnitX * 40);
                     }
@@ -545,7 +546,7 @@ namespace Afterdeath
                     body.ApplyForce(jumpForce / 5);
 
                 //Horizontal acceleration.
-                if (input.IsInputRight(ControllingPlayer) && !OnRightWall)
+                if (input.IsInputRight(ControllingPlayer) && !onRightWall)
                 {
                     if (CharActivity != Activity.Slide)
                         drawLeft = false;
@@ -563,10 +564,10 @@ namespace Afterdeath
                         // Force scales with the stick: (1 + stickX) / 2 gives 1200 at full right,
                         // 900 at 0.5 and 600 when the stick reads centred.
                         body.ApplyForce(airForce * (1 + input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X) / 2, body.Position);
-                        z = 0;
+                        stateTime = 0;
                     }
                 }
-                else if (input.IsInputLeft(ControllingPlayer) && !OnLeftWall)
+                else if (input.IsInputLeft(ControllingPlayer) && !onLeftWall)
                 {
                     if (CharActivity != Activity.Slide)
                         drawLeft = true;
@@ -581,7 +582,7 @@ namespace Afterdeath
                         // (-1 + stickX) / 2 gives -1200 at full left and -600 when the stick reads
                         // centred.
                         body.ApplyForce(airForce * (-1 + input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X) / 2, body.Position);
-                        z = 0;
+                        stateTime = 0;
                     }
                 }
             }
@@ -595,7 +596,7 @@ namespace Afterdeath
         /// </summary>
         protected override void HandleRunning(InputState input, ExtendedPlayerIndex? ControllingPlayer)
         {
-            if (input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X > 0 && !OnRightWall)
+            if (input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X > 0 && !onRightWall)
             {
                 // The brake that pingContacts turns on at each ground hit is released as soon as
                 // there is sideways stick input.
@@ -604,7 +605,7 @@ namespace Afterdeath
                     brakeTime = 1.1f;
                     disableBrake();
                 }
-                z = 0;
+                stateTime = 0;
                 if (input.IsInputRun(ControllingPlayer))
                 {
                     if (CharActivity != Activity.Run)
@@ -633,14 +634,14 @@ namespace Afterdeath
                     setMotorSpeed(walkSpeed * MathHelper.Clamp(input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X + glidePressMaxTime, CompositeCharacter.jumpMaxTime, 1));
                 }
             }
-            else if (input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X < 0 && !OnLeftWall)
+            else if (input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X < 0 && !onLeftWall)
             {
                 if (brakeEnabled)
                 {
                     brakeTime = 1.1f;
                     disableBrake();
                 }
-                z = 0;
+                stateTime = 0;
                 if (input.IsInputRun(ControllingPlayer))
                 {
                     if (CharActivity != Activity.Run)
@@ -690,7 +691,7 @@ namespace Afterdeath
         /// </summary>
         public override void Update(InputState input, GameTime gameTime, ExtendedPlayerIndex? ControllingPlayer)
         {
-            pingContacts(world, w + ConvertUnits.ToSimUnits(4));
+            pingContacts(world, wheelRadius + ConvertUnits.ToSimUnits(4));
 
             // For 0.4 s after a death (Death sets respawnTime to 0) nothing else runs, so input
             // and timers are frozen while contacts keep being refreshed.
@@ -725,10 +726,10 @@ namespace Afterdeath
             if (input.IsReset(ControllingPlayer) || Position.X < cameraBoundMin.X || Position.X > cameraBoundMax.X ||
                 Position.Y < cameraBoundMin.Y || Position.Y > cameraBoundMax.Y)
             {
-                // z starts at 0.5 here instead of 0, so the Death case passes its 0.4 threshold on
+                // stateTime starts at 0.5 here instead of 0, so the Death case passes its 0.4 threshold on
                 // its first run and resets the level in that same frame, while collision deaths
                 // wait 0.4 s.
-                z = 0.5f;
+                stateTime = 0.5f;
                 CharActivity = Activity.Death;
                 updateDeathCount = true;
             }
@@ -760,29 +761,29 @@ namespace Afterdeath
                     else
                     {
                         //Standing animation
-                        z += (float)gameTime.ElapsedGameTime.TotalSeconds;
-                        // Traced landing from a fall frame at z = 0.02: the first check sets 18
-                        // and the second sets 17 in the same pass. On the next pass, 17 moves z up
-                        // to 0.1, frame 17 holds until z reaches 0.2, frame 16 shows until 0.25,
+                        stateTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
+                        // Traced landing from a fall frame at stateTime = 0.02: the first check sets 18
+                        // and the second sets 17 in the same pass. On the next pass, 17 moves stateTime up
+                        // to 0.1, frame 17 holds until stateTime reaches 0.2, frame 16 shows until 0.25,
                         // and then impact clears so frames 2 and 3 resume.
                         if (impact)
                         {
-                            if (z < 0.1f)
+                            if (stateTime < 0.1f)
                             {
                                 if (currentTexture > 3 && currentTexture != 17)
                                     currentTexture = 18;
                                 else if (currentTexture == 17)
-                                    z = 0.1f;
+                                    stateTime = 0.1f;
                             }
 
-                            if (z < glidePressMaxTime)
+                            if (stateTime < glidePressMaxTime)
                             {
                                 if (currentTexture != 16)
                                     currentTexture = 17;
                                 else if (currentTexture == 16)
-                                    z = glidePressMaxTime;
+                                    stateTime = glidePressMaxTime;
                             }
-                            else if (z < 0.25f)
+                            else if (stateTime < 0.25f)
                                 currentTexture = 16;
                             else
                                 impact = false;
@@ -805,9 +806,9 @@ namespace Afterdeath
                         HandleJumping(input, gameTime, ControllingPlayer);
 
                         //Idle call time:
-                        if (z > idleMaxTime)
+                        if (stateTime > idleMaxTime)
                         {
-                            // Every move or jump press zeroes z, so Idle is reached only after
+                            // Every move or jump press zeroes stateTime, so Idle is reached only after
                             // idleMaxTime seconds without input.
                             CharActivity = Activity.Idle;
                         }
@@ -862,10 +863,10 @@ namespace Afterdeath
                         {
                             // walk animation
                             body.Rotation = 0;
-                            // Each time animTime passes ac (0.15), the frame steps through 4 to 9
+                            // Each time animTime passes frameTime (0.15), the frame steps through 4 to 9
                             // and wraps, a little over 0.9 s per six-frame cycle.
                             animTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
-                            if (animTime > ac)
+                            if (animTime > frameTime)
                             {
                                 animTime = 0;
                                 activeTexture++;
@@ -920,9 +921,9 @@ namespace Afterdeath
                         {
                             //Run animation
                             animTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
-                            // Run steps through frames 10 to 13 every ac / 2 = 0.075 s, about 0.3
+                            // Run steps through frames 10 to 13 every frameTime / 2 = 0.075 s, about 0.3
                             // s per cycle.
-                            if (animTime > ac / 2)
+                            if (animTime > frameTime / 2)
                             {
                                 animTime = 0;
                                 activeTexture++;
@@ -1000,7 +1001,7 @@ namespace Afterdeath
                         {
                             Vector2 direction = input.getLeftStick(ControllingPlayer);
                             Trace.WriteLine(direction.ToString());
-                            if (OnRightWall || OnLeftWall)
+                            if (onRightWall || onLeftWall)
                                 direction = Vector2.UnitX * direction.X + Vector2.UnitY;
                             jumpImpulse.Y = Math.Abs(direction.X) * jumpConstantY.X - direction.Y * jumpConstantY.Y - jumpConstant.Y - glideJumpConstant.Y * JumpTime;
                             jumpImpulse.X = direction.X * (jumpConstantX.X - jumpConstantX.Y * Math.Abs(direction.Y));
@@ -1009,7 +1010,7 @@ namespace Afterdeath
 
                         // An impulse pointing into the touched wall, or straight up beside it,
                         // loses its horizontal part so the launch does not push into the wall.
-                        if ((OnLeftWall && jumpImpulse.X <= 0) || (OnRightWall && jumpImpulse.X >= 0))
+                        if ((onLeftWall && jumpImpulse.X <= 0) || (onRightWall && jumpImpulse.X >= 0))
                         {
                             Trace.WriteLine("wall imposition");
                             jumpImpulse.X = 0;
@@ -1142,11 +1143,11 @@ namespace Afterdeath
 
                             // Shifts the drawn sprite 15 pixels away from the touched wall:
                             // positive for a left wall, negative for a right wall.
-                            if (OnLeftWall)
+                            if (onLeftWall)
                             {
                                 offset = 15;
                             }
-                            else if (OnRightWall)
+                            else if (onRightWall)
                             {
                                 offset = -15;
                             }
@@ -1170,7 +1171,7 @@ namespace Afterdeath
 
                 // The bookkeeping runs once per death, guarded by updateDeathCount: the counters
                 // advance, JumpCount and the local flags reset, and respawnTime at 0 starts the
-                // 0.4 s freeze in Update. levelReset follows once z passes 0.4.
+                // 0.4 s freeze in Update. levelReset follows once stateTime passes 0.4.
                 case Activity.Death:
                     if (updateDeathCount)
                     {
@@ -1188,8 +1189,8 @@ namespace Afterdeath
                         jumpPress = false;
                     }
 
-                    z += (float)gameTime.ElapsedGameTime.TotalSeconds;
-                    if (z > 0.4f)
+                    stateTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
+                    if (stateTime > 0.4f)
                         levelReset();
                     break;
                 #endregion
@@ -1205,7 +1206,7 @@ namespace Afterdeath
         /// </summary>
         public override void Draw(SpriteBatch spriteBatch)
         {
-            if (currentTexture < 2 || (drawLeft && !(OnLeftWall && OnWall)) || (OnRightWall && OnWall))
+            if (currentTexture < 2 || (drawLeft && !(onLeftWall && OnWall)) || (onRightWall && OnWall))
             {
                 spriteBatch.Draw(textureSheet, new Rectangle(
                 (int)(ConvertUnits.ToDisplayUnits(body.Position.X) + offset),
@@ -1243,8 +1244,8 @@ namespace Afterdeath
                 ConvertUnits.ToSimUnits(Position + Vector2.UnitY * upperBodyHeight / 2) + Vector2.UnitX * range))
             {
                 OnWall = true;
-                OnRightWall = true;
-                OnLeftWall = false;
+                onRightWall = true;
+                onLeftWall = false;
                 drawLeft = true;
                 SepTime = 0;
                 setMotorSpeed(0);
@@ -1253,8 +1254,8 @@ namespace Afterdeath
                 ConvertUnits.ToSimUnits(Position + Vector2.UnitY * upperBodyHeight / 2) - Vector2.UnitX * range))
             {
                 OnWall = true;
-                OnLeftWall = true;
-                OnRightWall = false;
+                onLeftWall = true;
+                onRightWall = false;
                 drawLeft = false;
                 SepTime = 0;
                 setMotorSpeed(0);
@@ -1264,8 +1265,8 @@ namespace Afterdeath
                 // Clearing the wall flags here is what lets Slide exit once SepTime passes 0.1;
                 // slide frames 21 and 22 drop back to 20.
                 OnWall = false;
-                OnLeftWall = false;
-                OnRightWall = false;
+                onLeftWall = false;
+                onRightWall = false;
                 if (currentTexture > 20)
                     currentTexture = 20;
             }

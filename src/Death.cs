@@ -55,11 +55,11 @@ namespace Afterdeath {
             this.gameScreen = gameScreen;
             this.cameraBoundMin = cameraBoundMin - new Vector2(40, 120);
             this.cameraBoundMax = cameraBoundMax + Vector2.One * 40;
-            startPosition = position;
+            spawnPosition = position;
             this.textureSheet = textureSheet;
             this.deathTextures = deathTextures;
             this.textureLookup = textureLookup;
-            animInterval = (float)0.09f;
+            frameTime = (float)0.09f;
             currentTexture = 0;
 
             deathSound = deathSoundEffects[0].CreateInstance();
@@ -134,7 +134,7 @@ namespace Afterdeath {
                 if (input.IsGamepadConnected(ControllingPlayer)) {
                     var inputStickLeft = input.getLeftStick(ControllingPlayer);
                     var inputStickRight = input.getRightStick(ControllingPlayer);
-                    if (OnLeftWall || OnRightWall) {
+                    if (onLeftWall || onRightWall) {
                         inputStickLeft = Vector2.UnitX * inputStickLeft.X + Vector2.UnitY;
                     }
                     Trace.WriteLine(inputStickLeft.ToString());
@@ -151,7 +151,7 @@ namespace Afterdeath {
 
                 }
                 Trace.WriteLine("Impulse1: " + jumpImpulse.ToString());
-                if ((OnLeftWall && jumpImpulse.X <= 0) || (OnRightWall && jumpImpulse.X >= 0)) {
+                if ((onLeftWall && jumpImpulse.X <= 0) || (onRightWall && jumpImpulse.X >= 0)) {
                     Trace.WriteLine("wall imposition");
                     jumpImpulse.X = 0;
                     jumpImpulse.Y *= 1.25f;
@@ -181,9 +181,9 @@ namespace Afterdeath {
 
                     if (Math.Abs(inputStickRight.X) + Math.Abs(inputStickRight.Y) > .5f) {
                         jumpImpulse.Y = -600f - inputStickRight.Y * 150;
-                        if (OnRightWall) {
+                        if (onRightWall) {
                             jumpImpulse.X = -350f - Math.Abs(inputStickRight.X) * 150;
-                        } else if (OnLeftWall) {
+                        } else if (onLeftWall) {
                             jumpImpulse.X = 350f + Math.Abs(inputStickRight.X) * 150;
                         } else {
                             if (inputStickRight.X < 0) {
@@ -195,7 +195,7 @@ namespace Afterdeath {
                         }
                     } else {
                         jumpImpulse.Y = -wallJumpConstant.Y - inputStickLeft.Y * wallJumpConstantY.Y;
-                        if (OnRightWall) {
+                        if (onRightWall) {
                             if(inputStickLeft.X < 0) {
                                 jumpImpulse.X = -wallJumpConstant.X + inputStickLeft.X * wallJumpConstantX.X;
                             } else if(inputStickLeft.X == 0) {
@@ -204,7 +204,7 @@ namespace Afterdeath {
                             } else {
                                 jumpImpulse.X = -wallJumpConstant.X + inputStickLeft.X * wallJumpConstantX.X / 4f;
                             }
-                        } else if (OnLeftWall) {
+                        } else if (onLeftWall) {
                             if(inputStickLeft.X > 0) {
                                 jumpImpulse.X = wallJumpConstant.X + inputStickLeft.X * wallJumpConstantX.X;
                             } else if (inputStickLeft.X == 0){
@@ -238,7 +238,7 @@ namespace Afterdeath {
                 }
                 stateTime = 0f;
 
-                if (!OnRightWall) {
+                if (!onRightWall) {
                     if (input.IsInputRun(ControllingPlayer)) {
                         if (CharActivity != Activity.Run) {
                             Trace.WriteLine("ActivityRunning:    Run");
@@ -267,7 +267,7 @@ namespace Afterdeath {
                 }
                 stateTime = 0f;
 
-                if (!OnLeftWall) {
+                if (!onLeftWall) {
                     if (input.IsInputRun(ControllingPlayer)) {
                         if (CharActivity != Activity.Run) {
                             Trace.WriteLine("ActivityRunning:    Run");
@@ -397,7 +397,7 @@ namespace Afterdeath {
                             CharActivity = Activity.None;
                         } else {
                             animTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
-                            if (animTime > animInterval) {
+                            if (animTime > frameTime) {
                                 animTime = 0f;
                                 activeTexture = activeTexture + 1;
                                 if (activeTexture > 12) {
@@ -428,7 +428,7 @@ namespace Afterdeath {
                             CharActivity = Activity.None;
                         } else {
                             animTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
-                            if (animTime > animInterval * .8f) {
+                            if (animTime > frameTime * .8f) {
                                 animTime = 0f;
                                 activeTexture = activeTexture + 1;
                                 if (activeTexture > 17) {
@@ -565,14 +565,14 @@ namespace Afterdeath {
                         + Vector2.UnitY * deathTextures[deathAnimation].Height / 2,
                         SpriteEffects.None, 0.738f);
             }
-            if (drawLeft || (OnLeftWall && OnWall)) {
+            if (drawLeft || (onLeftWall && OnWall)) {
                 spriteBatch.Draw(textureSheet,
                     new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X),
                            (int)ConvertUnits.ToDisplayUnits(body.Position.Y), 32, 96), deathTextures[currentTexture],
                     Color.White, body.Rotation, Vector2.UnitX * deathTextures[currentTexture].Width / 2
                         + Vector2.UnitY * deathTextures[currentTexture].Height / 2,
                     SpriteEffects.None, 0.74f);
-            } else if (!drawLeft || (OnRightWall && OnWall)) {
+            } else if (!drawLeft || (onRightWall && OnWall)) {
                 spriteBatch.Draw(textureSheet,
                     new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X),
                            (int)ConvertUnits.ToDisplayUnits(body.Position.Y), 32, 96), deathTextures[currentTexture],

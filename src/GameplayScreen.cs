@@ -3979,7 +3979,7 @@ namespace Afterdeath
             }
 
             // buzzkill recording
-            if (activeCharacter == Characters.CaptainBuzzkill)
+            if (activeCharacter == Characters.CaptainBuzzkill && charController != null)
             {
                 // For CaptainBuzzkill, the controller's recorded input is written out when the
                 // level is completed.

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using FarseerPhysics.Dynamics;
 using Nuclex.Input;
-using Nuclex.UserInterface;
-using Nuclex.UserInterface.Controls.Desktop;
-using Nuclex.UserInterface.Visuals.Flat;
 using Microsoft.Xna.Framework.Media;
 using EasyStorage;
 
@@ -39,7 +35,7 @@ namespace Afterdeath {
             AButton, XButton, YButton, BButton,
             RTButton, LTButton,
             RBButton, LBButton,
-            StartButton
+            StartButton, Done
         }
         public static Buttons[] remapButtons = new Buttons[9];
         public static bool remapControls = false;

@@ -11,7 +11,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 using Nuclex.Input;
-using Nuclex.Input.Devices;
 
 
 namespace Afterdeath

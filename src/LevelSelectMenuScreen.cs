@@ -4,11 +4,9 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Storage;
 using FuncWorks.XNA.XTiled;
 using EasyStorage;
 using Nuclex.Input;
@@ -166,7 +164,7 @@ namespace Afterdeath
                 }
 
                 // load the music for the level we're going to
-                string musicPath = Path.Combine(new string[]{Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName) + "\\Content\\Music\\" + selectedWorld + "\\" + worlds.WorldDatas[selectedWorld].LevelDatas[selectedLevel].music[rand.Next(worlds.WorldDatas[selectedWorld].LevelDatas[selectedLevel].music.Length)] + ".ogg"});
+                string musicPath = Path.Combine(new string[]{Path.GetDirectoryName(typeof(Global).Assembly.Location) + "\\Content\\Music\\" + selectedWorld + "\\" + worlds.WorldDatas[selectedWorld].LevelDatas[selectedLevel].music[rand.Next(worlds.WorldDatas[selectedWorld].LevelDatas[selectedLevel].music.Length)] + ".ogg"}).Replace('\\', Path.DirectorySeparatorChar);
 
                 if (selectedLevel < 25)
                 {
@@ -447,7 +445,7 @@ namespace Afterdeath
         /// <param name="contentDirectory"></param>
         static void LoadWorldData(string contentDirectory)
         {
-            string fullPath = Path.Combine(new string[] { Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName) + "\\Content\\" + "Levels\\" + Global.fileName_levels });
+            string fullPath = Path.Combine(new string[] { Path.GetDirectoryName(typeof(Global).Assembly.Location) + "\\Content\\" + "Levels\\" + Global.fileName_levels }).Replace('\\', Path.DirectorySeparatorChar);
             fullPath = fullPath.Replace("Afterdeath.exe\\", "");
             // if the XML doesn't exist, return
             if (!File.Exists(fullPath))

@@ -2,7 +2,6 @@ using System.Linq;
 
 using FarseerPhysics;
 using FarseerPhysics.Collision;
-using FarseerPhysics.Controllers;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 using FarseerPhysics.Common;

@@ -120,8 +120,8 @@ namespace Afterdeath
         {
             base.LoadContent();
 
-            Global.musicPlayer.LoopOgg(Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) +
-                                                                        "\\Content\\Music\\Title_Stage_Alpha.ogg"));
+            Global.musicPlayer.LoopOgg(Path.Combine(Path.GetDirectoryName(typeof(Global).Assembly.Location) +
+                                                                        "\\Content\\Music\\Title_Stage_Alpha.ogg").Replace('\\', Path.DirectorySeparatorChar));
         }
 
         #endregion

@@ -11,9 +11,6 @@ using Microsoft.Xna.Framework.Input.Touch;
 
 using Krypton;
 using Krypton.Lights;
-using Krypton.Lights.Shadows;
-using Krypton.Ambient;
-using Krypton.Holders;
 
 using FarseerPhysics;
 using FarseerPhysics.Dynamics;

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Storage;
 using EasyStorage;
 using Nuclex.Input;
 using FarseerPhysics;
@@ -17,11 +16,8 @@ using FarseerPhysics.Common;
 using FarseerPhysics.Common.Decomposition;
 using Krypton;
 using Krypton.Lights;
-using Krypton.Common;
 using FuncWorks.XNA.XTiled;
 using NVorbis;
-using NVorbis.OpenTKSupport;
-using DebugViewXNA;
 
 namespace Afterdeath {
     public class Pendulum {

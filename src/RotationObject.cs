@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using FarseerPhysics.Dynamics;
@@ -12,9 +11,6 @@ using FarseerPhysics.Factories;
 using FuncWorks.XNA.XTiled;
 
 using Nuclex.Input;
-using Nuclex.UserInterface;
-using Nuclex.UserInterface.Controls.Desktop;
-using Nuclex.UserInterface.Visuals.Flat;
 using Microsoft.Xna.Framework.Media;
 using Krypton.Lights;
 

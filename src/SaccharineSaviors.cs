@@ -11,7 +11,6 @@ using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Joints;
 using FarseerPhysics.Common;
 using FarseerPhysics.Dynamics.Contacts;
-using FarseerPhysics.Controllers;
 using FarseerPhysics.Collision.Shapes;
 
 namespace Afterdeath

@@ -55,12 +55,12 @@ namespace Afterdeath
             this.gameScreen = gameScreen;
             this.textureSheet = textureSheet;
             this.textureLookup = textureLookup;
-            u = position;
+            spawnPosition = position;
 
             JumpTime = 0;
             SepTime = 0;
             BrakeTime = 0;
-            ac = (float).15;
+            frameTime = (float).15;
 
             //full texture
             textureLookup.TryGetValue("traveler_stand", out sourceTexture);
@@ -110,7 +110,7 @@ namespace Afterdeath
         {
             if (fix2.Body.UserData != null && fix2.Body.UserData.Equals("death"))
             {
-                z = 0f;
+                stateTime = 0f;
                 disableCharacter();
                 updateDeathCount = true;
                 CharActivity = Activity.Death;
@@ -146,7 +146,7 @@ namespace Afterdeath
         {
             if (fix2.Body.UserData != null && fix2.Body.UserData.Equals("death"))
             {
-                z = 0f;
+                stateTime = 0f;
                 disableCharacter();
                 updateDeathCount = true;
                 CharActivity = Activity.Death;
@@ -158,7 +158,7 @@ namespace Afterdeath
         {
             if (fix2.Body.UserData != null && fix2.Body.UserData.Equals("death"))
             {
-                z = 0f;
+                stateTime = 0f;
                 disableCharacter();
                 updateDeathCount = true;
                 CharActivity = Activity.Death;
@@ -177,7 +177,7 @@ namespace Afterdeath
             if (input.IsInputNewJump(ControllingPlayer))
             {
                 CharActivity = Activity.Jump;
-                z = 0f;
+                stateTime = 0f;
                 JumpCount++;
                 Global.playerProgress.totalJumps++;
                 calculateHorSpeedLimit();
@@ -202,7 +202,7 @@ namespace Afterdeath
                     }
 
                     Vector2 direction2 = input.getRightStick(ControllingPlayer);
-                    if (aa || ab)
+                    if (onLeftWall || onRightWall)
                     {
                         direction = Vector2.UnitX * direction.X + Vector2.UnitY ;
                     }
@@ -233,7 +233,7 @@ namespace Afterdeath
             if (input.IsInputNewJump(ControllingPlayer))
             {
                 calculateHorSpeedLimit();
-                z = 0f;
+                stateTime = 0f;
                 CharActivity = Activity.Jump;
                 JumpCount++;
                 Global.playerProgress.totalJumps++;
@@ -247,7 +247,7 @@ namespace Afterdeath
                     Trace.WriteLine("slideTime: " + slideTime.ToString());
                     jumpImpulse.Y = -wallJumpConstant.Y - direction.Y * wallJumpConstantY.Y - slideTime * slideJumpConstant.Y;
 
-                    if (ab)
+                    if (onRightWall)
                     {
                         if (direction.X < 0)
                         {
@@ -266,7 +266,7 @@ namespace Afterdeath
                             jumpRot = -MathHelper.Clamp(MathHelper.PiOver2 - (float)Math.Atan(direction.Y / Math.Abs(direction.X)), MathHelper.PiOver2, MathHelper.Pi - 0.5f);
                         }
                     }
-                    else if (aa)
+                    else if (onLeftWall)
                     {
                         if (direction.X > 0)
                         {
@@ -318,8 +318,8 @@ namespace Afterdeath
                     brakeTime = 1.1f;
                     disableBrake();
                 }
-                z = 0f;
-                if (!ab)
+                stateTime = 0f;
+                if (!onRightWall)
                 {
                     if (input.IsInputRun(ControllingPlayer))
                     {
@@ -354,8 +354,8 @@ namespace Afterdeath
                     brakeTime = 1.1f;
                     disableBrake();
                 }
-                z = 0f;
-                if (!aa)
+                stateTime = 0f;
+                if (!onLeftWall)
                 {
                     if (input.IsInputRun(ControllingPlayer))
                     {//run left
@@ -396,7 +396,7 @@ namespace Afterdeath
 
         public override void Update(InputState input, GameTime gameTime, ExtendedPlayerIndex? ControllingPlayer)
         {
-            pingContacts(world, w + ConvertUnits.ToSimUnits(sensorLength));
+            pingContacts(world, wheelRadius + ConvertUnits.ToSimUnits(sensorLength));
 
             levelTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
             if (undeath)
@@ -452,7 +452,7 @@ namespace Afterdeath
 
             if (input.IsReset(ControllingPlayer) || Position.X < cameraBoundMin.X || Position.X > cameraBoundMax.X || Position.Y < cameraBoundMin.Y || Position.Y > cameraBoundMax.Y)
             {
-                z = 0.5f;
+                stateTime = 0.5f;
                 CharActivity = Activity.Death;
                 updateDeathCount = true;
             }
@@ -486,11 +486,11 @@ namespace Afterdeath
                             }
                             else
                             {
-                                z += (float)gameTime.ElapsedGameTime.TotalSeconds;
+                                stateTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
                                 currentTexture = 1;
                                 HandleRunning(input, ControllingPlayer);
                                 HandleJumping(input, gameTime, ControllingPlayer);
-                                if (z > idleMaxTime)
+                                if (stateTime > idleMaxTime)
                                 {
                                     CharActivity = Activity.Idle;
                                 }
@@ -499,11 +499,11 @@ namespace Afterdeath
                         else
                         {
                             //possible states: running, walk, idle, prepreparing to jump
-                            z += (float)gameTime.ElapsedGameTime.TotalSeconds;
+                            stateTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
                             currentTexture = 1;
                             HandleRunning(input, ControllingPlayer);
                             HandleJumping(input, gameTime, ControllingPlayer);
-                            if (z > idleMaxTime)
+                            if (stateTime > idleMaxTime)
                             {
                                 CharActivity = Activity.Idle;
                             }
@@ -548,7 +548,7 @@ namespace Afterdeath
                             else
                             {
                                 animTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
-                                if (animTime > ac)
+                                if (animTime > frameTime)
                                 {
                                     animTime = 0;
                                     activeTexture++;
@@ -594,7 +594,7 @@ namespace Afterdeath
                             else
                             {
                                 animTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
-                                if (animTime > ac * 0.8f)
+                                if (animTime > frameTime * 0.8f)
                                 {
                                     animTime = 0;
                                     activeTexture++;
@@ -718,11 +718,11 @@ namespace Afterdeath
                             {
                                 Trace.WriteLine("slideTime:   " + slideTime.ToString());
                             }
-                            if (aa)
+                            if (onLeftWall)
                             {
                                 wheel.ApplyForce(Vector2.UnitX * -slideTime * 1000 + Vector2.UnitY * -slideTime * 600);
                             }
-                            else if (ab)
+                            else if (onRightWall)
                             {
                                 wheel.ApplyForce(Vector2.UnitX * slideTime * 1000 + Vector2.UnitY * -slideTime * 600);
                             }
@@ -750,17 +750,17 @@ namespace Afterdeath
                             respawnTime = 0;
                         }
 
-                        if (z < 0.12f)
+                        if (stateTime < 0.12f)
                         {
-                            z += (float)gameTime.ElapsedGameTime.TotalSeconds;
+                            stateTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
                         }
-                        else if (z < 0.24f)
+                        else if (stateTime < 0.24f)
                         {
-                            z += (float)gameTime.ElapsedGameTime.TotalSeconds;
+                            stateTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
                         }
-                        else if (z < 0.36f)
+                        else if (stateTime < 0.36f)
                         {
-                            z += (float)gameTime.ElapsedGameTime.TotalSeconds;
+                            stateTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
                         }
                         else//respawn
                         {
@@ -775,11 +775,11 @@ namespace Afterdeath
 
         public override void Draw(SpriteBatch spriteBatch)
         {
-            if (currentTexture == 0 || drawLeft || (aa && OnWall))
+            if (currentTexture == 0 || drawLeft || (onLeftWall && OnWall))
             {
                 spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X), (int)ConvertUnits.ToDisplayUnits(body.Position.Y), 32, 64), sourceTextureList[currentTexture], Color.White, body.Rotation, Vector2.UnitX * sourceTextureList[currentTexture].Width / 2 + Vector2.UnitY * sourceTextureList[currentTexture].Height / 2, SpriteEffects.None, 0.74f);
             }
-            else if ( !drawLeft || (ab && OnWall))
+            else if ( !drawLeft || (onRightWall && OnWall))
             {
                 spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X), (int)ConvertUnits.ToDisplayUnits(body.Position.Y), 32, 64), sourceTextureList[currentTexture], Color.White, body.Rotation, Vector2.UnitX * sourceTextureList[currentTexture].Width / 2 + Vector2.UnitY * sourceTextureList[currentTexture].Height / 2, SpriteEffects.FlipHorizontally, 0.74f);
             }
@@ -812,7 +812,7 @@ namespace Afterdeath
 
             if (OnWall)
             {
-                if (aa)
+                if (onLeftWall)
                 {
                     //jumps
                     if (levelTime % 0.9f > CompositeCharacter.jumpMaxTime && levelTime % 0.6f < 0.45f)
@@ -851,7 +851,7 @@ namespace Afterdeath
                     }
                 }
 
-                if (ab)
+                if (onRightWall)
                 {
                     //jumps
                     if (levelTime % 0.9f > CompositeCharacter.jumpMaxTime && levelTime % 0.6f < 0.45f)

@@ -4,16 +4,13 @@ using Krypton;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 using FarseerPhysics;
 using FarseerPhysics.Factories;
-using FarseerPhysics.DebugView;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Collision;
-using FarseerPhysics.Controllers;
 using FuncWorks.XNA.XTiled;
 
 namespace Afterdeath

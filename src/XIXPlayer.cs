@@ -1,21 +1,17 @@
 using System;
 using Krypton;
 using Krypton.Lights;
-using Krypton.Util;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Media;
 using FarseerPhysics;
 using FarseerPhysics.Factories;
-using FarseerPhysics.DebugView;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Collision;
-using FarseerPhysics.Controllers;
 
 namespace Afterdeath
 {

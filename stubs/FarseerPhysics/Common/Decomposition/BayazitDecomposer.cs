@@ -1,0 +1,26 @@
+// Stand-in for the outside library FarseerPhysics, written from the game's calls to it.
+using System.Collections.Generic;
+using AVertices = nkast.Aether.Physics2D.Common.Vertices;
+using ATriangulate = nkast.Aether.Physics2D.Common.Decomposition.Triangulate;
+using ATriangulationAlgorithm = nkast.Aether.Physics2D.Common.Decomposition.TriangulationAlgorithm;
+
+namespace FarseerPhysics.Common.Decomposition
+{
+    #region BayazitDecomposer
+    /// <summary>
+    /// Splits a simple polygon into convex pieces with Bayazit's algorithm, handed on to Aether.
+    /// </summary>
+    public static class BayazitDecomposer
+    {
+        #region Methods
+        public static List<Vertices> ConvexPartition(Vertices vertices)
+        {
+            List<Vertices> pieces = new List<Vertices>();
+            foreach (AVertices piece in ATriangulate.ConvexPartition(new AVertices(vertices), ATriangulationAlgorithm.Bayazit))
+                pieces.Add(new Vertices(piece));
+            return pieces;
+        }
+        #endregion
+    }
+    #endregion
+}

@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Afterdeath.Tests
+{
+    /// <summary>
+    /// One AfterdeathGame for the whole run, kept on a thread of its own because its GL context
+    /// belongs to the thread that made it. Tests hand it work through Invoke, step it frame by
+    /// frame at 60 a second, and press keys through MonoGame's own keyboard state.
+    /// </summary>
+    public sealed class GameHost : IDisposable
+    {
+        public static readonly string SaveRoot = Path.Combine(Path.GetTempPath(), "afterdeath-tests-" + Guid.NewGuid().ToString("N"));
+
+        readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+        readonly Thread thread;
+        readonly List<Keys> keysDown;
+        TimeSpan total;
+
+        public AfterdeathGame Game { get; private set; }
+        public ScreenManager Screens { get; private set; }
+
+        public GameHost()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", SaveRoot);
+            thread = new Thread(() => { foreach (Action a in work.GetConsumingEnumerable()) a(); });
+            thread.IsBackground = true;
+            thread.Start();
+            keysDown = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Invoke(() =>
+            {
+                Game = new AfterdeathGame();
+                Game.RunOneFrame();
+                Screens = Game.Components.OfType<ScreenManager>().Single();
+            });
+        }
+
+        /// <summary>Runs the action on the game's thread and hands back its exception.</summary>
+        public void Invoke(Action action)
+        {
+            Exception error = null;
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                work.Add(() =>
+                {
+                    try { action(); }
+                    catch (Exception e) { error = e; }
+                    done.Set();
+                });
+                done.Wait();
+            }
+            if (error != null)
+                throw new Exception("On the game thread: " + error.Message, error);
+        }
+
+        /// <summary>Updates and draws the screens for the given number of 1/60 s frames.</summary>
+        public void Frames(int count)
+        {
+            Invoke(() =>
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    TimeSpan step = TimeSpan.FromSeconds(1.0 / 60);
+                    total += step;
+                    GameTime time = new GameTime(total, step);
+                    Screens.Update(time);
+                    Game.GraphicsDevice.Clear(Color.Black);
+                    Screens.Draw(time);
+                }
+            });
+        }
+
+        /// <summary>Holds the keys down for one frame, then lets them go for another.</summary>
+        public void Press(params Keys[] keys)
+        {
+            Invoke(() => keysDown.AddRange(keys));
+            Frames(1);
+            Invoke(() => keysDown.RemoveAll(k => keys.Contains(k)));
+            Frames(1);
+        }
+
+        /// <summary>Takes every screen off and puts the given ones on.</summary>
+        public void Show(params GameScreen[] screens)
+        {
+            Invoke(() =>
+            {
+                foreach (GameScreen screen in Screens.GetScreens())
+                    Screens.RemoveScreen(screen);
+                foreach (GameScreen screen in screens)
+                    Screens.AddScreen(screen, null);
+            });
+        }
+
+        public GameScreen Top
+        {
+            get { return Screens.GetScreens().Last(); }
+        }
+
+        public void Dispose()
+        {
+            Invoke(() => Game.Dispose());
+            work.CompleteAdding();
+        }
+    }
+
+    [CollectionDefinition("game")]
+    public class GameCollection : ICollectionFixture<GameHost>
+    {
+    }
+}
