@@ -89,9 +89,9 @@ namespace Afterdeath
             if (touched && !collected)
             {
                 collected = true;
+                Global.playerProgress.SoulCollection.soul[index].collected = true;
                 soulLight.IsOn = false;
                 soundEffect.Play(Global.effectsVolume, 0f, 0f);
-                Global.playerProgress.SoulCollection.soul[index].collected = true;
             }
         }
 
