@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using EasyStorage;
 using Xunit;
 
 namespace Afterdeath.Tests
@@ -85,6 +86,40 @@ namespace Afterdeath.Tests
             Frames(1);
             Invoke(() => keysDown.RemoveAll(k => keys.Contains(k)));
             Frames(1);
+        }
+
+        /// <summary>Holds the keys down until Release.</summary>
+        public void Hold(params Keys[] keys)
+        {
+            Invoke(() => keysDown.AddRange(keys));
+        }
+
+        public void Release(params Keys[] keys)
+        {
+            Invoke(() => keysDown.RemoveAll(k => keys.Contains(k)));
+        }
+
+        /// <summary>
+        /// Empties the save folder and chooses a save device for the game, as "Press Start" does.
+        /// </summary>
+        public void FreshSaves()
+        {
+            if (Directory.Exists(SaveRoot))
+                Directory.Delete(SaveRoot, true);
+            Invoke(() =>
+            {
+                SharedSaveDevice device = new SharedSaveDevice();
+                device.PromptForDevice();
+                device.Update(new GameTime());
+                Global.SaveDevice = device;
+            });
+        }
+
+        /// <summary>A file of the game's save container, or null where it isn't.</summary>
+        public string[] SavedLines(string fileName)
+        {
+            string path = Path.Combine(SaveRoot, Global.containerName, fileName);
+            return File.Exists(path) ? File.ReadAllLines(path) : null;
         }
 
         /// <summary>Takes every screen off and puts the given ones on.</summary>
