@@ -121,7 +121,7 @@ namespace Afterdeath
             ExtendedPlayerIndex index;
             if (input.IsMenuSelect(ControllingPlayer, out index))
             {
-                if (pointerList[selectedLevel].Count <= 2)
+                if (pointerList[selectedLevel].Count > 0 && pointerList[selectedLevel].Count <= 2)
                 {
                     int selectedMap = pointerList[selectedLevel][pointerList[selectedLevel].Count - 1];
 
