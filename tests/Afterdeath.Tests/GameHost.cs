@@ -35,13 +35,13 @@ namespace Afterdeath.Tests
             thread = new Thread(() => { foreach (Action a in work.GetConsumingEnumerable()) a(); });
             thread.IsBackground = true;
             thread.Start();
-            keysDown = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             Invoke(() =>
             {
                 Game = new AfterdeathGame();
                 Game.RunOneFrame();
                 Screens = Game.Components.OfType<ScreenManager>().Single();
             });
+            keysDown = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         }
 
         /// <summary>Runs the action on the game's thread and hands back its exception.</summary>
@@ -62,7 +62,7 @@ namespace Afterdeath.Tests
                 throw new Exception("On the game thread: " + error.Message, error);
         }
 
-        /// <summary>Updates and draws the screens for the given number of 1/60 s frames.</summary>
+        /// <summary>Updates the game's components and draws the screens for the given number of 1/60 s frames.</summary>
         public void Frames(int count)
         {
             Invoke(() =>
@@ -72,7 +72,9 @@ namespace Afterdeath.Tests
                     TimeSpan step = TimeSpan.FromSeconds(1.0 / 60);
                     total += step;
                     GameTime time = new GameTime(total, step);
-                    Screens.Update(time);
+                    // The game's components in its own order: the screens, then the save devices.
+                    foreach (IUpdateable component in Game.Components.OfType<IUpdateable>().ToArray())
+                        component.Update(time);
                     Game.GraphicsDevice.Clear(Color.Black);
                     Screens.Draw(time);
                 }
