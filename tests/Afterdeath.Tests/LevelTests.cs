@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Input;
+using FuncWorks.XNA.XTiled;
+using Nuclex.Input;
+using Xunit;
+
+namespace Afterdeath.Tests
+{
+    [Collection("game")]
+    public class LevelTests
+    {
+        readonly GameHost host;
+
+        public LevelTests(GameHost host)
+        {
+            this.host = host;
+        }
+
+        [Fact]
+        public void ShippedLevelLoadsIntoGameplayWithTheLayersAndObjectsOfItsTmx()
+        {
+            GameplayScreen screen = Play(0, 2);
+            Map map = (Map)Field(screen, "map");
+
+            string folder = Path.Combine(SourceFolder(), "Content", "Levels", "0");
+            XElement tmx = XDocument.Load(Path.Combine(folder, "2.tmx")).Root;
+            XElement tileset = tmx.Element("tileset");
+            XElement tsx = XDocument.Load(Path.Combine(folder, (string)tileset.Attribute("source"))).Root;
+            int firstGid = (int)tileset.Attribute("firstgid");
+            Assert.Equal(new[] { (int)tmx.Attribute("width"), (int)tmx.Attribute("height"), (int)tmx.Attribute("tilewidth"), (int)tmx.Attribute("tileheight") },
+                         new[] { map.Width, map.Height, map.TileWidth, map.TileHeight });
+
+            // Every cell names its tileset tile, whose properties are those of the .tsx.
+            List<XElement> layers = tmx.Elements("layer").ToList();
+            Assert.Equal(layers.Select(l => (string)l.Attribute("name")), map.TileLayers.Select(l => l.Name));
+            for (int i = 0; i < layers.Count; i++)
+            {
+                int[] gids = layers[i].Element("data").Value.Split(',').Select(s => int.Parse(s.Trim())).ToArray();
+                for (int cell = 0; cell < gids.Length; cell++)
+                {
+                    TileData tile = map.TileLayers[i].Tiles[cell % map.Width][cell / map.Width];
+                    Assert.Equal(gids[cell] == 0 ? (int?)null : gids[cell] - firstGid, tile == null ? (int?)null : tile.SourceID);
+                }
+            }
+            foreach (XElement tile in tsx.Elements("tile"))
+                AssertProperties(tile, map.SourceTiles[(int)tile.Attribute("id")].Properties);
+
+            // Objects keep name, bounds, properties and polyline points in map pixels.
+            List<XElement> groups = tmx.Elements("objectgroup").ToList();
+            Assert.Equal(groups.Select(g => (string)g.Attribute("name")), map.ObjectLayers.Select(l => l.Name));
+            Assert.Contains(groups, g => g.Descendants("polyline").Any());
+            for (int i = 0; i < groups.Count; i++)
+            {
+                List<XElement> objects = groups[i].Elements("object").ToList();
+                Assert.Equal(objects.Count, map.ObjectLayers[i].MapObjects.Length);
+                for (int j = 0; j < objects.Count; j++)
+                {
+                    XElement o = objects[j];
+                    MapObject mapObject = map.ObjectLayers[i].MapObjects[j];
+                    Assert.Equal((string)o.Attribute("name"), mapObject.Name);
+                    Assert.Equal(new Rectangle((int)o.Attribute("x"), (int)o.Attribute("y"), (int?)o.Attribute("width") ?? 0, (int?)o.Attribute("height") ?? 0), mapObject.Bounds);
+                    AssertProperties(o, mapObject.Properties);
+                    XElement polyline = o.Element("polyline");
+                    Assert.Equal(polyline == null, mapObject.Polyline == null);
+                    if (polyline != null)
+                        Assert.Equal(((string)polyline.Attribute("points")).Split(' ').Select(p => p.Split(',')).Select(p => new Vector2((int)o.Attribute("x") + float.Parse(p[0], CultureInfo.InvariantCulture), (int)o.Attribute("y") + float.Parse(p[1], CultureInfo.InvariantCulture))),
+                                     mapObject.Polyline.Points);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task LoopOggPlaysATrackSwitchesToAnotherAndStopEnds()
+        {
+            Global.setMusicVolume(1f);
+            XIXPlayer player = new XIXPlayer();
+            DynamicSoundEffectInstance title = null, level = null;
+            Task run = Task.Run(() =>
+            {
+                player.LoopOgg(Path.Combine(AppContext.BaseDirectory, "Content", "Music", "Title_Stage_Alpha.ogg"));
+                title = Sound(player);
+                Assert.Equal(SoundState.Playing, title.State);
+
+                player.LoopOgg(Music(0, 1));
+                level = Sound(player);
+                Assert.True(title.IsDisposed);
+                Assert.Equal(SoundState.Playing, level.State);
+
+                player.Stop();
+            });
+            await run.WaitAsync(TimeSpan.FromSeconds(20));
+            Assert.Equal(SoundState.Stopped, level.State);
+            player.Dispose(true);
+        }
+
+        [Theory]
+        [InlineData(0, 1)]
+        [InlineData(0, 2)]
+        [InlineData(0, 3)]
+        [InlineData(1, 1)]
+        [InlineData(2, 1)]
+        [InlineData(3, 1)]
+        public void ShippedLevelRunsWithEveryObjectItHolds(int world, int level)
+        {
+            GameplayScreen screen = Play(world, level);
+
+            // Level 0/1 opens with a 13 s intro, during which its objects stand still: its last
+            // second plays before the level's two.
+            if (world == 0 && level == 1)
+            {
+                typeof(GameplayScreen).GetField("levelTimer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, 12f);
+                host.Frames(60);
+            }
+            host.Frames(120);
+            host.Hold(Keys.J, Keys.H, Keys.L);
+            host.Frames(10);
+            host.Release(Keys.J, Keys.H, Keys.L);
+            host.Frames(10);
+            Assert.Same(screen, host.Top);
+            Assert.Equal(Music(world, level), Field(Global.musicPlayer, "filename"));
+            Assert.Equal(SoundState.Playing, Sound(Global.musicPlayer).State);
+        }
+
+        #region Helpers
+
+        /// <summary>
+        /// Starts as the program does, with a fresh progress and the main menu's title music, and
+        /// puts the level on as level select does, played with the keyboard pad.
+        /// </summary>
+        GameplayScreen Play(int world, int level)
+        {
+            host.FreshSaves();
+            host.Show();
+            GameplayScreen screen = null;
+            host.Invoke(() =>
+            {
+                Global.musicPlayer.Dispose(true);
+                Global.musicPlayer = new XIXPlayer();
+                MainMenuScreen menu = new MainMenuScreen();
+                host.Screens.AddScreen(menu, ExtendedPlayerIndex.FifthController);
+                host.Screens.RemoveScreen(menu);
+                screen = new GameplayScreen(world, level - 1, "", @"Levels\" + world + @"\" + level, Global.worldColors[world], new Vector2(0f, 64f), host.Screens.krypton, new List<int>[3], Music(world, level), 0);
+                host.Screens.AddScreen(screen, ExtendedPlayerIndex.FifthController);
+            });
+            return screen;
+        }
+
+        static void AssertProperties(XElement owner, Dictionary<string, Property> properties)
+        {
+            IEnumerable<XElement> list = owner.Elements("properties").Elements("property");
+            Assert.Equal(list.ToDictionary(p => (string)p.Attribute("name"), p => (string)p.Attribute("value")),
+                         properties.ToDictionary(p => p.Key, p => p.Value.Value));
+            foreach (XElement p in list)
+            {
+                Property property = properties[(string)p.Attribute("name")];
+                switch ((string)p.Attribute("type"))
+                {
+                    case "float": Assert.Equal((float)p.Attribute("value"), property.AsSingle); break;
+                    case "int": Assert.Equal((int)p.Attribute("value"), property.AsInt32); break;
+                    case "bool": Assert.Equal((bool)p.Attribute("value"), property.AsBoolean); break;
+                }
+            }
+        }
+
+        /// <summary>A world's shipped track of the given music number, in the test output folder.</summary>
+        static string Music(int world, int number)
+        {
+            return Path.Combine(AppContext.BaseDirectory, "Content", "Music", world.ToString(), number + ".ogg");
+        }
+
+        /// <summary>The sound of the track the player holds.</summary>
+        static DynamicSoundEffectInstance Sound(XIXPlayer player)
+        {
+            return (DynamicSoundEffectInstance)Field(Field(player, "musicTrack"), "instance");
+        }
+
+        static object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        /// <summary>The checkout the tests were built from, holding the .tmx files.</summary>
+        static string SourceFolder()
+        {
+            string folder = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "Afterdeath.csproj")))
+                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+            return folder;
+        }
+
+        #endregion
+    }
+}
