@@ -145,7 +145,7 @@ namespace Afterdeath.Tests
         }
 
         [Fact]
-        public void YAndHazardsKillCountADeathRespawnAndPutTheSoulBack()
+        public void YRestartCountsADeathRespawnsAndPutsTheSoulBack()
         {
             GameplayScreen level = StartLevel();
             Death death = Field<Death>(level, "death");
@@ -162,12 +162,6 @@ namespace Afterdeath.Tests
             Assert.Equal(-1, soul.Collected());
             Assert.False(Global.playerProgress.SoulCollection.soul[1].collected);
             Assert.True(Field<Light2D>(soul, "soulLight").IsOn);
-
-            // Onto the death tiles of the lower floor.
-            Place(death, new Vector2(240, 630));
-            host.Frames(40);
-            Assert.Equal(2, death.DeathCount);
-            Assert.Equal(spawn.X, death.Position.X, 1);
         }
 
         [Fact]

@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using FarseerPhysics.Dynamics;
+using Nuclex.Input;
+using Xunit;
+
+namespace Afterdeath.Tests
+{
+    /// <summary>
+    /// The physics of shipped levels as GameplayScreen builds them, stepped through the
+    /// FarseerPhysics stand-in: characters landing and dying, moving objects and projectiles.
+    /// </summary>
+    [Collection("game")]
+    public class PhysicsTests
+    {
+        readonly GameHost host;
+
+        public PhysicsTests(GameHost host)
+        {
+            this.host = host;
+        }
+
+        #region Jobs
+
+        [Fact]
+        public void DeathDroppedOverGroundLandsAndStands()
+        {
+            Death death = Field<Death>(Play(2, 0), "death");
+
+            // Dropped 237 px above the upper floor (top at y = 384); standing, the wheel's bottom
+            // is 47 px below the body's centre.
+            host.Invoke(() => death.Position = new Vector2(112, 100));
+            host.Frames(40);
+            Vector2 landed = Read(() => death.Position);
+            host.Frames(20);
+
+            Assert.True(Read(() => death.OnGround));
+            Assert.Equal(112f, landed.X);
+            Assert.Equal(337f, landed.Y, 0.5f);
+            Assert.Equal(landed.Y, Read(() => death.Position).Y, 0.1f);
+        }
+
+        [Fact]
+        public void DeathTouchingADeathTileDiesInTheHandlerAndComesBackAtTheSpawn()
+        {
+            GameplayScreen screen = Play(2, 0);
+            Death death = Field<Death>(screen, "death");
+            Vector2 spawn = Field<Vector2>(screen, "spawn");
+
+            // Over the death tiles on the lower corridor's floor (x 256-352, top at y = 672).
+            host.Invoke(() => death.Position = new Vector2(304, 600));
+            Assert.True(StepUntil(() => death.CharActivity == Activity.Death, 30));
+            Assert.False(Read(() => death.Enabled));
+
+            Assert.True(StepUntil(() => death.Enabled, 60));
+            Assert.Equal(1, Read(() => death.DeathCount));
+            Assert.Equal(spawn, Read(() => death.Position));
+        }
+
+        [Fact]
+        public void MovingObjectTravelsItsPathToTheFarApexAndBack()
+        {
+            GameplayScreen screen = Play(2, 0);
+            MovingObject shadow = Field<List<MovingObject>>(screen, "movingObjects").Single(m => m.Name == "shadow1");
+            Func<Vector2> at = () => ConvertUnits.ToDisplayUnits(shadow.loopbody.Position);
+
+            // Its path runs from its centre (832, 608) to (992, 608), at 2 m/s with 0.5 s at each
+            // apex.
+            Assert.Equal(832f, Read(at).X, 0.5f);
+            Assert.True(StepUntil(() => at().X > 990f, 240));
+            Assert.True(StepUntil(() => at().X < 834f, 240));
+            Assert.Equal(608f, Read(at).Y, 0.5f);
+        }
+
+        [Fact]
+        public void ArrowHittingTheGroundResets()
+        {
+            GameplayScreen screen = Play(1, 0);
+            SpawnObject spawner = Field<List<SpawnObject>>(screen, "spawnObjects").Single();
+            Projectile arrow = Field<List<Projectile>>(spawner, "projectileList")[0];
+
+            // Shot right from (1360, 592), it falls to the lower corridor's floor at y = 704.
+            Assert.True(StepUntil(() => arrow.Enabled, 5));
+            Assert.True(StepUntil(() => !arrow.Enabled, 60));
+            Vector2 stopped = Read(() => ConvertUnits.ToDisplayUnits(arrow.Position));
+            Assert.InRange(stopped.Y, 680f, 704f);
+
+            host.Frames(30);
+            Assert.Equal(stopped, Read(() => ConvertUnits.ToDisplayUnits(arrow.Position)));
+            Assert.True(StepUntil(() => arrow.Enabled, 120));
+        }
+
+        #endregion
+
+        #region Rules
+
+        /// <summary>
+        /// Dying in its collision handler, a minotaur moves its body out of the level and places its
+        /// wheels from where the body now is: a position set while the world is locked reads back
+        /// at once.
+        /// </summary>
+        [Fact]
+        public void MinotaurDyingInItsHandlerKeepsItsWheelsOnItsBody()
+        {
+            Minotaur minotaur = Field<List<Minotaur>>(Play(0, 1), "minotaurs").Single();
+            Body wheel = Field<Body>(minotaur, "wheel");
+            Func<Vector2> offset = () => wheel.Position - minotaur.body.Position;
+            Vector2 before = Read(offset);
+
+            // Over the death tiles on the lower corridor's floor (x 192-288, top at y = 672).
+            host.Invoke(() => minotaur.Position = new Vector2(240, 600));
+            Assert.True(StepUntil(() => !minotaur.Enabled, 30));
+
+            Vector2 after = Read(offset);
+            Assert.Equal(before.X, after.X, 0.05f);
+            Assert.Equal(before.Y, after.Y, 0.05f);
+        }
+
+        #endregion
+
+        #region Helpers
+
+        /// <summary>
+        /// Starts a shipped level as the level select does, with progress as the main menu sets it
+        /// up, played with the keyboard pad.
+        /// </summary>
+        GameplayScreen Play(int world, int level)
+        {
+            host.FreshSaves();
+            GameplayScreen screen = null;
+            host.Invoke(() =>
+            {
+                new MainMenuScreen();
+                string music = Path.Combine(Path.GetDirectoryName(typeof(Global).Assembly.Location), "Content", "Music", world.ToString(), "1.ogg");
+                screen = new GameplayScreen(world, level, "", @"Levels\" + world + @"\" + (level + 1), Global.worldColors[world], new Vector2(0f, 64f), host.Screens.krypton, null, music, 0);
+            });
+            host.Show(screen);
+            host.Invoke(() => screen.ControllingPlayer = ExtendedPlayerIndex.FifthController);
+            return screen;
+        }
+
+        /// <summary>
+        /// Steps one frame at a time until the condition holds; false if it never did.
+        /// </summary>
+        bool StepUntil(Func<bool> condition, int maxFrames)
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                host.Frames(1);
+                if (Read(condition))
+                    return true;
+            }
+            return false;
+        }
+
+        T Read<T>(Func<T> read)
+        {
+            T value = default(T);
+            host.Invoke(() => value = read());
+            return value;
+        }
+
+        /// <summary>
+        /// A private field of a game object, looked up from its own class down to its bases.
+        /// </summary>
+        static T Field<T>(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (field != null)
+                    return (T)field.GetValue(owner);
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        #endregion
+    }
+}
