@@ -62,8 +62,12 @@ namespace Afterdeath.Tests
                 throw new Exception("On the game thread: " + error.Message, error);
         }
 
-        /// <summary>Updates the game's components and draws the screens for the given number of 1/60 s frames.</summary>
-        public void Frames(int count)
+        /// <summary>
+        /// Updates the game's components and draws the screens for the given number of 1/60 s
+        /// frames. Long waits may leave the drawing out: drawing a level in software GL is what
+        /// makes a frame slow.
+        /// </summary>
+        public void Frames(int count, bool draw = true)
         {
             Invoke(() =>
             {
@@ -75,6 +79,8 @@ namespace Afterdeath.Tests
                     // The game's components in its own order: the screens, then the save devices.
                     foreach (IUpdateable component in Game.Components.OfType<IUpdateable>().ToArray())
                         component.Update(time);
+                    if (!draw)
+                        continue;
                     Game.GraphicsDevice.Clear(Color.Black);
                     Screens.Draw(time);
                 }
@@ -134,6 +140,20 @@ namespace Afterdeath.Tests
                 foreach (GameScreen screen in screens)
                     Screens.AddScreen(screen, null);
             });
+        }
+
+        /// <summary>
+        /// A private field of a game object, looked up from its own class down to its bases.
+        /// </summary>
+        public static T Field<T>(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (field != null)
+                    return (T)field.GetValue(owner);
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
         }
 
         public GameScreen Top

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -10,6 +9,7 @@ using FarseerPhysics.Dynamics;
 using Krypton.Lights;
 using Nuclex.Input;
 using Xunit;
+using static Afterdeath.Tests.GameHost;
 
 namespace Afterdeath.Tests
 {
@@ -170,7 +170,7 @@ namespace Afterdeath.Tests
             GameplayScreen level = StartLevel();
             Death death = Field<Death>(level, "death");
             PhysicsObject board = Field<PhysicsObject>(Field<List<SpringBoard>>(level, "springboards").Single(), "board");
-            Run(180);
+            host.Frames(180, false);
             float rest = board.body.Rotation;
 
             // Death drops onto the board and presses it down.
@@ -179,7 +179,7 @@ namespace Afterdeath.Tests
             Assert.True(Math.Abs(board.body.Rotation - rest) > 0.5f, "the board did not give under Death");
 
             Place(death, AwayFromSpawn);
-            Run(180);
+            host.Frames(180, false);
             Assert.InRange(board.body.Rotation, rest - 0.05f, rest + 0.05f);
         }
 
@@ -210,20 +210,6 @@ namespace Afterdeath.Tests
             });
             host.Frames(1);
             return level;
-        }
-
-        /// <summary>
-        /// Updates the game's components for the given number of 1/60 s frames without drawing the
-        /// screens, for long waits: drawing a level in software GL is what makes a frame slow.
-        /// </summary>
-        void Run(int frames)
-        {
-            host.Invoke(() =>
-            {
-                for (int i = 0; i < frames; i++)
-                    foreach (IUpdateable component in host.Game.Components.OfType<IUpdateable>().ToArray())
-                        component.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60)));
-            });
         }
 
         /// <summary>Steps frames until a screen of the type is on top.</summary>
@@ -264,17 +250,6 @@ namespace Afterdeath.Tests
             string path = Path.Combine(GameHost.SaveRoot, Global.containerName, Global.fileName_progress);
             using (FileStream stream = File.OpenRead(path))
                 return (Progress)new XmlSerializer(typeof(Progress)).Deserialize(stream);
-        }
-
-        static T Field<T>(object owner, string name)
-        {
-            for (Type type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                    return (T)field.GetValue(owner);
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
         }
 
         #endregion

@@ -12,6 +12,7 @@ using Microsoft.Xna.Framework.Input;
 using FuncWorks.XNA.XTiled;
 using Nuclex.Input;
 using Xunit;
+using static Afterdeath.Tests.GameHost;
 
 namespace Afterdeath.Tests
 {
@@ -29,7 +30,7 @@ namespace Afterdeath.Tests
         public void ShippedLevelLoadsIntoGameplayWithTheLayersAndObjectsOfItsTmx()
         {
             GameplayScreen screen = Play(0, 2);
-            Map map = (Map)Field(screen, "map");
+            Map map = Field<Map>(screen, "map");
 
             string folder = Path.Combine(SourceFolder(), "Content", "Levels", "0");
             XElement tmx = XDocument.Load(Path.Combine(folder, "2.tmx")).Root;
@@ -126,7 +127,7 @@ namespace Afterdeath.Tests
             host.Release(Keys.J, Keys.H, Keys.L);
             host.Frames(10);
             Assert.Same(screen, host.Top);
-            Assert.Equal(Music(world, level), Field(Global.musicPlayer, "filename"));
+            Assert.Equal(Music(world, level), Field<string>(Global.musicPlayer, "filename"));
             Assert.Equal(SoundState.Playing, Sound(Global.musicPlayer).State);
         }
 
@@ -180,12 +181,7 @@ namespace Afterdeath.Tests
         /// <summary>The sound of the track the player holds.</summary>
         static DynamicSoundEffectInstance Sound(XIXPlayer player)
         {
-            return (DynamicSoundEffectInstance)Field(Field(player, "musicTrack"), "instance");
-        }
-
-        static object Field(object owner, string name)
-        {
-            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+            return Field<DynamicSoundEffectInstance>(Field<object>(player, "musicTrack"), "instance");
         }
 
         /// <summary>The checkout the tests were built from, holding the .tmx files.</summary>

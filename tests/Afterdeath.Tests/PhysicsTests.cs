@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using FarseerPhysics.Dynamics;
 using Nuclex.Input;
 using Xunit;
+using static Afterdeath.Tests.GameHost;
 
 namespace Afterdeath.Tests
 {
@@ -162,20 +162,6 @@ namespace Afterdeath.Tests
             T value = default(T);
             host.Invoke(() => value = read());
             return value;
-        }
-
-        /// <summary>
-        /// A private field of a game object, looked up from its own class down to its bases.
-        /// </summary>
-        static T Field<T>(object owner, string name)
-        {
-            for (Type type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (field != null)
-                    return (T)field.GetValue(owner);
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
         }
 
         #endregion
