@@ -3762,12 +3762,19 @@ namespace Afterdeath
         /// <summary>
         /// Switches the playable character. The current character is disabled and its counters
         /// cleared, tutor hints are reset, and the chosen one is either re-enabled or constructed
-        /// at the spawn point. LoadContent calls this once, and the pause menu path can call it
-        /// again.
+        /// at the spawn point. Sinister Squirrel and Saccharine Saviors, for which no character is
+        /// built, leave the current one in play. LoadContent calls this once, and the pause menu
+        /// path can call it again.
         /// </summary>
         public void selectCharacter(int selection)
         {
             //right now creating a character needs to be done from within a method so the class can resolve arguments
+
+            // No character is built for these values, so the playing one stays in play untouched.
+            if ((Characters)selection == Characters.SinisterSquirrel || (Characters)selection == Characters.SaccharineSaviors)
+            {
+                return;
+            }
 
             if (firstRun)
             {

@@ -76,18 +76,6 @@ namespace Afterdeath
                     };
                     break;
 
-                case Characters.SaccharineSaviors:
-                    characterName = "Saccharine Saviors";
-                    page = new string[]
-                    {
-                        "MOVE", "Push the left stick to move. Hold either trigger to go faster; in the air it pushes harder too.",
-                        "JUMP", "Press A to jump, aimed by the left stick, or by the right stick while it is pushed. Hold A to rise a little longer.",
-                        "WALLS", "Press A against a wall to kick off it, aimed the same way.",
-                        "RESTART", "Press Y to start again from the beginning of the level.",
-                        "PAUSE", "Press Start or Back, or Esc on the keyboard.",
-                    };
-                    break;
-
                 case Characters.TheTraveler:
                     characterName = "The Traveler";
                     page = new string[]

@@ -95,23 +95,38 @@ namespace Afterdeath.Tests
                 Tuple.Create(Characters.TheTraveler, 5, "traveler", 0),
                 Tuple.Create(Characters.CaptainBuzzkill, 6, "buzzkill", 0),
             };
-            foreach (var choice in choices)
+            Action<int> choose = rights =>
             {
-                Place(previous, AwayFromSpawn);
                 host.Press(Keys.Escape);
                 host.Press(Keys.Down);
                 host.Press(Keys.Enter);
                 Assert.IsType<CharacterSelectScreen>(host.Top);
-                for (int i = 0; i < choice.Item2; i++)
+                for (int i = 0; i < rights; i++)
                     host.Press(Keys.Right);
                 host.Press(Keys.Enter);
+            };
+            foreach (var choice in choices)
+            {
+                Place(previous, AwayFromSpawn);
+                choose(choice.Item2);
 
                 Assert.Equal(choice.Item1, Field<Characters>(level, "activeCharacter"));
                 object chosen = Field<object>(level, choice.Item3);
-                Vector2 start = (Vector2)chosen.GetType().GetProperty("Position").GetValue(chosen);
-                Assert.InRange(Vector2.Distance(start, spawn + new Vector2(0, choice.Item4)), 0, 4);
+                Func<Vector2> position = () => (Vector2)chosen.GetType().GetProperty("Position").GetValue(chosen);
+                Assert.InRange(Vector2.Distance(position(), spawn + new Vector2(0, choice.Item4)), 0, 4);
                 host.Frames(15);
                 Assert.Same(level, host.Top);
+                if (choice.Item1 == Characters.AllSeeingEye)
+                {
+                    // The Sinister Squirrel builds no character: the eye plays on, and y restarts it.
+                    Place(chosen, AwayFromSpawn);
+                    choose(3);
+                    Assert.Equal(Characters.AllSeeingEye, Field<Characters>(level, "activeCharacter"));
+                    host.Press(Keys.Y);
+                    host.Frames(40);
+                    Assert.InRange(Vector2.Distance(position(), spawn + new Vector2(0, choice.Item4)), 0, 4);
+                    host.Frames(20);
+                }
 
                 Place(chosen, ExitOf(level));
                 LevelCompleteScreen done = Assert.IsType<LevelCompleteScreen>(host.Top);
