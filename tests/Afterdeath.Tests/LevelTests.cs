@@ -114,13 +114,8 @@ namespace Afterdeath.Tests
         {
             GameplayScreen screen = Play(world, level);
 
-            // Level 0/1 opens with a 13 s intro, during which its objects stand still: its last
-            // second plays before the level's two.
             if (world == 0 && level == 1)
-            {
-                typeof(GameplayScreen).GetField("levelTimer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, 12f);
-                host.Frames(60);
-            }
+                SkipIntro(screen);
             host.Frames(120);
             host.Hold(Keys.J, Keys.H, Keys.L);
             host.Frames(10);
@@ -129,6 +124,35 @@ namespace Afterdeath.Tests
             Assert.Same(screen, host.Top);
             Assert.Equal(Music(world, level), Field<string>(Global.musicPlayer, "filename"));
             Assert.Equal(SoundState.Playing, Sound(Global.musicPlayer).State);
+        }
+
+        /// <summary>
+        /// Each shipped level finished as Death with the keyboard pad, from the spawn past the
+        /// level's hazards to the exit. A route is a list of keys:frames steps; its keys are pad
+        /// letters (S F left and right, A jump, O run, E D up and down) or - for none.
+        /// </summary>
+        [Theory]
+        [InlineData(0, 1, "FO:400")]
+        [InlineData(0, 2, "FO:400")]
+        [InlineData(0, 3, "FO:400")]
+        [InlineData(1, 1, "FO:400")]
+        [InlineData(2, 1, "FO:400")]
+        [InlineData(3, 1, "FO:400")]
+        public void ShippedLevelCanBeFinishedAsDeathAlongItsRoute(int world, int level, string route)
+        {
+            GameplayScreen screen = Play(world, level);
+            if (world == 0 && level == 1)
+                SkipIntro(screen);
+            foreach (string[] step in route.Split(' ').Select(s => s.Split(':')))
+            {
+                Keys[] keys = step[0].Where(c => c != '-').Select(c => (Keys)Enum.Parse(typeof(Keys), c.ToString())).ToArray();
+                host.Hold(keys);
+                host.Frames(int.Parse(step[1]), false);
+                host.Release(keys);
+            }
+            host.Frames(1);
+            Assert.IsType<LevelCompleteScreen>(host.Top);
+            Assert.Equal(0, Field<Death>(screen, "death").DeathCount);
         }
 
         #region Helpers
@@ -141,6 +165,7 @@ namespace Afterdeath.Tests
         {
             host.FreshSaves();
             host.Show();
+            LevelSelectMenuScreen map = new LevelSelectMenuScreen(world, level - 1);
             GameplayScreen screen = null;
             host.Invoke(() =>
             {
@@ -149,10 +174,22 @@ namespace Afterdeath.Tests
                 MainMenuScreen menu = new MainMenuScreen();
                 host.Screens.AddScreen(menu, ExtendedPlayerIndex.FifthController);
                 host.Screens.RemoveScreen(menu);
-                screen = new GameplayScreen(world, level - 1, "", @"Levels\" + world + @"\" + level, Global.worldColors[world], new Vector2(0f, 64f), host.Screens.krypton, new List<int>[3], Music(world, level), 0);
+                host.Screens.AddScreen(map, null);
+                host.Screens.RemoveScreen(map);
+                screen = new GameplayScreen(world, level - 1, "", @"Levels\" + world + @"\" + level, Global.worldColors[world], new Vector2(0f, 64f), host.Screens.krypton, Field<List<int>[]>(map, "pointerList"), Music(world, level), 0);
                 host.Screens.AddScreen(screen, ExtendedPlayerIndex.FifthController);
             });
             return screen;
+        }
+
+        /// <summary>
+        /// Level 0/1 opens with a 13 s intro, during which its objects stand still: its last
+        /// second plays, and its end, which Draw takes, hands the level over to play.
+        /// </summary>
+        void SkipIntro(GameplayScreen screen)
+        {
+            typeof(GameplayScreen).GetField("levelTimer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, 12f);
+            host.Frames(61);
         }
 
         static void AssertProperties(XElement owner, Dictionary<string, Property> properties)
