@@ -132,10 +132,10 @@ namespace Afterdeath.Tests
         /// letters (S F left and right, A jump, O run, E D up and down) or - for none.
         /// </summary>
         [Theory]
-        [InlineData(0, 1, "FO:400")]
+        [InlineData(0, 1, "-:180 F:16 FA:40 F:8 FA:40 FO:140")]
         [InlineData(0, 2, "FO:400")]
         [InlineData(0, 3, "FO:400")]
-        [InlineData(1, 1, "FO:400")]
+        [InlineData(1, 1, "F:100 FA:25 F:10 FOA:40 F:20 -:10 A:15 FA:10 -:15 F:12 -:15 A:15 FA:20 -:460 F:20 -:405 FO:5 FOA:40 FO:30")]
         [InlineData(2, 1, "FO:400")]
         [InlineData(3, 1, "FO:400")]
         public void ShippedLevelCanBeFinishedAsDeathAlongItsRoute(int world, int level, string route)

@@ -83,11 +83,11 @@ namespace Afterdeath.Tests
             SpawnObject spawner = Field<List<SpawnObject>>(screen, "spawnObjects").Single();
             Projectile arrow = Field<List<Projectile>>(spawner, "projectileList")[0];
 
-            // Shot right from (1360, 592), it falls to the lower corridor's floor at y = 704.
+            // Shot right from (832, 272), it falls to the floor at y = 384.
             Assert.True(StepUntil(() => arrow.Enabled, 5));
             Assert.True(StepUntil(() => !arrow.Enabled, 60));
             Vector2 stopped = Read(() => ConvertUnits.ToDisplayUnits(arrow.Position));
-            Assert.InRange(stopped.Y, 680f, 704f);
+            Assert.InRange(stopped.Y, 360f, 384f);
 
             host.Frames(30);
             Assert.Equal(stopped, Read(() => ConvertUnits.ToDisplayUnits(arrow.Position)));
