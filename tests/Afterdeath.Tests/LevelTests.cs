@@ -133,7 +133,7 @@ namespace Afterdeath.Tests
         /// </summary>
         [Theory]
         [InlineData(0, 1, "FO:400")]
-        [InlineData(0, 2, "FO:400")]
+        [InlineData(0, 2, "F:75 -:40 F:20 FA:30 F:52 -:60 FA:20 F:74 -:140 F:300")]
         [InlineData(0, 3, "FO:400")]
         [InlineData(1, 1, "FO:400")]
         [InlineData(2, 1, "FO:400")]

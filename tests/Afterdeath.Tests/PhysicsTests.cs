@@ -111,8 +111,8 @@ namespace Afterdeath.Tests
             Func<Vector2> offset = () => wheel.Position - minotaur.body.Position;
             Vector2 before = Read(offset);
 
-            // Over the death tiles on the lower corridor's floor (x 192-288, top at y = 672).
-            host.Invoke(() => minotaur.Position = new Vector2(240, 600));
+            // Over the death tiles in the pit before the minotaur's floor (x 480-576, top at y = 416).
+            host.Invoke(() => minotaur.Position = new Vector2(528, 344));
             Assert.True(StepUntil(() => !minotaur.Enabled, 30));
 
             Vector2 after = Read(offset);
