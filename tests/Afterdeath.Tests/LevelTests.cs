@@ -136,7 +136,7 @@ namespace Afterdeath.Tests
         [InlineData(0, 2, "F:75 -:40 F:20 FA:30 F:52 -:60 FA:20 F:74 -:140 F:300")]
         [InlineData(0, 3, "FO:400")]
         [InlineData(1, 1, "FO:400")]
-        [InlineData(2, 1, "FO:400")]
+        [InlineData(2, 1, "F:90 FA:30 FO:28 FOA:25 F:500")]
         [InlineData(3, 1, "FO:400")]
         public void ShippedLevelCanBeFinishedAsDeathAlongItsRoute(int world, int level, string route)
         {

@@ -51,8 +51,8 @@ namespace Afterdeath.Tests
             Death death = Field<Death>(screen, "death");
             Vector2 spawn = Field<Vector2>(screen, "spawn");
 
-            // Over the death tiles on the lower corridor's floor (x 256-352, top at y = 672).
-            host.Invoke(() => death.Position = new Vector2(304, 600));
+            // Over the death tiles in the pit after the spawn (x 480-576, top at y = 416).
+            host.Invoke(() => death.Position = new Vector2(528, 344));
             Assert.True(StepUntil(() => death.CharActivity == Activity.Death, 30));
             Assert.False(Read(() => death.Enabled));
 
@@ -68,12 +68,12 @@ namespace Afterdeath.Tests
             MovingObject shadow = Field<List<MovingObject>>(screen, "movingObjects").Single(m => m.Name == "shadow1");
             Func<Vector2> at = () => ConvertUnits.ToDisplayUnits(shadow.loopbody.Position);
 
-            // Its path runs from its centre (832, 608) to (992, 608), at 2 m/s with 0.5 s at each
-            // apex.
-            Assert.Equal(832f, Read(at).X, 0.5f);
-            Assert.True(StepUntil(() => at().X > 990f, 240));
-            Assert.True(StepUntil(() => at().X < 834f, 240));
-            Assert.Equal(608f, Read(at).Y, 0.5f);
+            // Its path runs from its centre (896, 416) to (1056, 416), along the trench, at 2 m/s
+            // with 0.5 s at each apex.
+            Assert.Equal(896f, Read(at).X, 0.5f);
+            Assert.True(StepUntil(() => at().X > 1054f, 240));
+            Assert.True(StepUntil(() => at().X < 898f, 240));
+            Assert.Equal(416f, Read(at).Y, 0.5f);
         }
 
         [Fact]
