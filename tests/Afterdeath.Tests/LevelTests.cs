@@ -137,7 +137,7 @@ namespace Afterdeath.Tests
         [InlineData(0, 3, "-:30 F:20 FA:32 F:1 FA:36 F:1 FA:34 F:2 FA:28 -:90 F:4 FA:30 -:112 F:12 -:318 FA:16 F:40")]
         [InlineData(1, 1, "FO:400")]
         [InlineData(2, 1, "FO:400")]
-        [InlineData(3, 1, "FO:400")]
+        [InlineData(3, 1, "-:20 F:6 FA:33 F:1 FA:30 F:1 -:298 F:2 FA:32 F:1 FA:30 -:150 FO:6 FOA:30 F:200")]
         public void ShippedLevelCanBeFinishedAsDeathAlongItsRoute(int world, int level, string route)
         {
             GameplayScreen screen = Play(world, level);
