@@ -155,6 +155,40 @@ namespace Afterdeath.Tests
             Assert.Equal(0, Field<Death>(screen, "death").DeathCount);
         }
 
+        /// <summary>
+        /// In level 0/1 Death starts in the water, whose front pass is drawn over him: he shows
+        /// through it, so the frame at his middle changes when he is not drawn.
+        /// </summary>
+        [Fact]
+        public void DeathCanBeSeenThroughTheWaterAtTheSpawnOfLevelOne()
+        {
+            GameplayScreen screen = Play(0, 1);
+            SkipIntro(screen);
+            host.Frames(90, false);
+            Death death = Field<Death>(screen, "death");
+            Assert.Equal(Field<Vector2>(screen, "spawn").X, death.Position.X, 1);
+            OscillatingObject water = Field<List<OscillatingObject>>(screen, "oscillatingObjects")[0];
+            int wave = Field<int>(water, "oscCount");
+            Color[] seen = new Color[2];
+            for (int i = 0; i < 2; i++)
+            {
+                host.Invoke(() =>
+                {
+                    // The second frame draws no character and the water's same wave.
+                    typeof(OscillatingObject).GetField("oscCount", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(water, wave);
+                    if (i == 1)
+                        typeof(GameplayScreen).GetField("activeCharacter", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, Characters.SinisterSquirrel);
+                    Point middle = Vector2.Transform(death.Position, Field<Camera2D>(screen, "camera").getTransform(host.Screens)).ToPoint();
+                    host.Game.GraphicsDevice.Clear(Color.Black);
+                    host.Screens.Draw(new GameTime());
+                    Color[] pixel = new Color[1];
+                    host.Game.GraphicsDevice.GetBackBufferData(new Rectangle(middle.X, middle.Y, 1, 1), pixel, 0, 1);
+                    seen[i] = pixel[0];
+                });
+            }
+            Assert.NotEqual(seen[1], seen[0]);
+        }
+
         #region Helpers
 
         /// <summary>
