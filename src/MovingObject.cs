@@ -541,7 +541,7 @@ namespace Afterdeath
                     if (objProp.AsSingle != null)
                     {
                         backApexDelay = (float)objProp.AsSingle;
-                        foreApexDelay = backSpeed;
+                        foreApexDelay = backApexDelay;
                     }
                     else
                     {
@@ -772,6 +772,7 @@ namespace Afterdeath
                     else if (fix2.Body.BodyType != BodyType.Static || (string)fix2.Body.UserData != "death")
                     {
                         this.platformState = PlatformStateEnum.Freefall;
+                        drop = true;
                         if (this.soundEffectInstance != null)
                         {
                             this.soundEffectInstance.Play();

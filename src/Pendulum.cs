@@ -55,7 +55,7 @@ namespace Afterdeath {
         FixedArray2<Vector2> contacts;
 
         float rotation;
-        double sinRotation, cosRotation;
+        double sinRotation, cosRotation = 1;
 
         public Pendulum(World world, Rectangle region, String pendType, Dictionary<String, Property> objectProperties, Texture2D textureSheet, Dictionary<String, Rectangle> textureLookup, KryptonEngine krypton, Dictionary<String, SoundEffect> soundEffectList, Random rand) {
             this.world = world;

@@ -61,7 +61,7 @@ namespace Afterdeath {
         }
 
         protected virtual void SetUpPhysics(World world, Vector2 position, float radius, float mass) {
-            body = BodyFactory.CreateCircle(world, ConvertUnits.ToSimUnits(radius), 5, new Vector2(ConvertUnits.ToSimUnits(position.X + radius), ConvertUnits.ToSimUnits(position.Y + radius)));
+            body = BodyFactory.CreateCircle(world, ConvertUnits.ToSimUnits(radius), mass, new Vector2(ConvertUnits.ToSimUnits(position.X + radius), ConvertUnits.ToSimUnits(position.Y + radius)));
             body.BodyType = BodyType.Dynamic;
             body.Restitution = .3f;
             body.Friction = .5f;

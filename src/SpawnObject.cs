@@ -293,6 +293,7 @@ namespace Afterdeath {
 									objectShadow = ShadowHull.CreateCircle(11, 5);
 									objectShadow.Position.X = movingObject.loopbody.Position.X;
 									objectShadow.Position.Y = movingObject.loopbody.Position.Y;
+									objectShadow.Visible = false;
 									objectShadows.Add(objectShadow);
                                     krypton.Hulls.Add(objectShadow);
 									continue;
@@ -450,7 +451,7 @@ namespace Afterdeath {
 
 					// get reflect from propeties dictionary
 					objectProperties.TryGetValue("reflect", out objProp);
-					reflect = (bool)objProp.AsBoolean;
+					reflect = objProp.AsBoolean != null && (bool)objProp.AsBoolean;
 
                     textureLookup.TryGetValue("stone", out sourceTexture1);
 
@@ -811,7 +812,7 @@ namespace Afterdeath {
 						}
 					}
 
-					if (spawnInterval != 0 && spawnTime > spawnInterval) {
+					if (!firstRun && spawnInterval != 0 && spawnTime > spawnInterval) {
 						spawnTime = 0;
 
 						for (int i = 0; i < minotaurList.Count; i++) {

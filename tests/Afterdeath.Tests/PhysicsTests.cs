@@ -3,7 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
 using FarseerPhysics.Dynamics;
+using FuncWorks.XNA.XTiled;
+using Krypton;
 using Nuclex.Input;
 using Xunit;
 using static Afterdeath.Tests.GameHost;
@@ -94,6 +98,63 @@ namespace Afterdeath.Tests
             Assert.True(StepUntil(() => arrow.Enabled, 120));
         }
 
+        /// <summary>
+        /// A platform given only a back delay waits that long at both apices, as one given only
+        /// an apex delay does.
+        /// </summary>
+        [Fact]
+        public void MovingObjectWithOnlyABackDelayWaitsItAtTheForeApexToo()
+        {
+            GameplayScreen screen = Play(0, 2);
+            MovingObject raft = null;
+            host.Invoke(() => raft = new MovingObject(Field<World>(screen, "world"), new Rectangle(896, 400, 64, 32), "raft", "wooden_raft", Field<Vector2>(screen, "cameraBoundMin"), Field<Vector2>(screen, "cameraBoundMax"), Field<Dictionary<string, SoundEffect>>(screen, "soundEffectList"), Field<Texture2D>(screen, "sheetCommon"), Field<Texture2D>(screen, "sheetWorld"), Field<Dictionary<string, Rectangle>>(screen, "textureLookup"), Properties("backDelay", "0.8"), Field<Texture2D>(screen, "blank"), new Random()));
+
+            Assert.Equal(0.8f, Field<float>(raft, "foreApexDelay"));
+            Assert.Equal(0.8f, Field<float>(raft, "backApexDelay"));
+        }
+
+        /// <summary>
+        /// A rotating-object spawner with no reflect property is built and sends out its stone.
+        /// </summary>
+        [Fact]
+        public void RotatingObjectSpawnerWithoutReflectSpawns()
+        {
+            SpawnObject spawner = Spawner(Play(0, 2), "rotObject", "data", "stone", "spawnCount", "1");
+            UpdateFor(spawner, 0.1f);
+
+            Assert.True(Read(() => Field<List<RotationObject>>(spawner, "rotList").Single().Enabled));
+        }
+
+        /// <summary>
+        /// A minotaur spawner whose interval is shorter than its initial delay spawns its first
+        /// minotaur only once the delay is over.
+        /// </summary>
+        [Fact]
+        public void MinotaurSpawnerWaitsItsInitialDelayBeforeItsInterval()
+        {
+            SpawnObject spawner = Spawner(Play(0, 2), "minotaur", "initialDelay", "1.0", "spawnInterval", "0.25", "spawnCount", "1");
+            Minotaur minotaur = Field<List<Minotaur>>(spawner, "minotaurList").Single();
+            host.Invoke(() => spawner.Reset());
+
+            UpdateFor(spawner, 0.9f);
+            Assert.False(Read(() => minotaur.Enabled));
+            UpdateFor(spawner, 0.2f);
+            Assert.True(Read(() => minotaur.Enabled));
+        }
+
+        /// <summary>
+        /// A catapult not yet triggered lies at rotation zero, and its axis is drawn from that.
+        /// </summary>
+        [Fact]
+        public void UntriggeredCatapultDrawsItsAxisUnrotated()
+        {
+            Pendulum catapult = Field<List<Pendulum>>(Play(1, 0), "pendulums").Last();
+            host.Frames(2);
+
+            Assert.Equal(0f, Read(() => Field<Body>(catapult, "axis").Rotation));
+            Assert.Equal(1.0, Read(() => Field<double>(catapult, "cosRotation")));
+        }
+
         #endregion
 
         #region Rules
@@ -123,6 +184,39 @@ namespace Afterdeath.Tests
         #endregion
 
         #region Helpers
+
+        /// <summary>
+        /// Map object properties from name and value pairs, as the map loader gives them.
+        /// </summary>
+        static Dictionary<string, Property> Properties(params string[] namesAndValues)
+        {
+            Dictionary<string, Property> properties = new Dictionary<string, Property>();
+            for (int i = 0; i < namesAndValues.Length; i += 2)
+                properties.Add(namesAndValues[i], new Property { Value = namesAndValues[i + 1] });
+            return properties;
+        }
+
+        /// <summary>
+        /// A spawner built as the level builds those of its map, from the given properties.
+        /// </summary>
+        SpawnObject Spawner(GameplayScreen screen, string name, params string[] namesAndValues)
+        {
+            SpawnObject spawner = null;
+            host.Invoke(() => spawner = new SpawnObject(Field<World>(screen, "world"), new Rectangle(656, 368, 32, 64), Field<Vector2>(screen, "cameraBoundMin"), Field<Vector2>(screen, "cameraBoundMax"), name, Field<Dictionary<string, SoundEffect>>(screen, "soundEffectList"), Field<Texture2D>(screen, "sheetCommon"), Field<Texture2D>(screen, "sheetWorld"), Field<Dictionary<string, Rectangle>>(screen, "textureLookup"), Properties(namesAndValues), Field<KryptonEngine>(screen, "krypton"), Field<Texture2D>(screen, "mLightTexture"), Field<Texture2D>(screen, "boulderTexture"), new Random()));
+            return spawner;
+        }
+
+        /// <summary>
+        /// Updates the spawner alone, in 1/60 s steps, for the given seconds.
+        /// </summary>
+        void UpdateFor(SpawnObject spawner, float seconds)
+        {
+            host.Invoke(() =>
+            {
+                for (int i = 0; i < Math.Round(seconds * 60); i++)
+                    spawner.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60)));
+            });
+        }
 
         /// <summary>
         /// Starts a shipped level as the level select does, with progress as the main menu sets it
