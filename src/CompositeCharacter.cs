@@ -332,7 +332,7 @@ namespace Afterdeath
             }
             else if (fix2.Body.UserData != null && fix2.Body.UserData.Equals("exit"))
             {
-                gameScreen.levelComplete(deathCount, jumpCount, "Death's"); // Death character name to be used for now.
+                gameScreen?.levelComplete(deathCount, jumpCount, "Death's"); // Death character name to be used for now.
             }
             else
             {
@@ -423,6 +423,8 @@ namespace Afterdeath
                         jumpImpulse.X = pos.X * (jumpSideScale.X - jumpSideScale.Y * Math.Abs(pos.Y));
                     }
                 }
+                else
+                    jumpImpulse = -jumpBaseImpulse;
                 System.Diagnostics.Trace.WriteLine("Impulse1: " + jumpImpulse.ToString());
                 if (onLeftWall && jumpImpulse.X < 0 || onRightWall && jumpImpulse.X > 0)
                 {
@@ -497,6 +499,8 @@ namespace Afterdeath
                 else
                 {
                     Trace.WriteLine("Gamepad not connected.");
+                    jumpImpulse.Y = -wallJumpImpulse.Y;
+                    jumpImpulse.X = onRightWall ? -wallJumpImpulse.X : wallJumpImpulse.X;
                 }
                 LinearVelocity = Vector2.UnitX * body.LinearVelocity.X;
                 System.Diagnostics.Trace.WriteLine("WallImpulse: " + jumpImpulse.ToString());
@@ -955,12 +959,12 @@ namespace Afterdeath
                 brakeTime = brakeMaxTime + 1;
                 disableBrake();
             }
-            gameScreen.resetLevel();
+            gameScreen?.resetLevel();
         }
 
         public virtual void levelComplete(string charName)
         {
-            gameScreen.levelComplete(deathCount, jumpCount, charName);
+            gameScreen?.levelComplete(deathCount, jumpCount, charName);
         }
 
         public virtual void resetCounters()
@@ -1262,9 +1266,9 @@ namespace Afterdeath
             }
             else
             {
-                wheel.UserData = "death";
-                wheel2.UserData = "death";
-                body.UserData = "death";
+                wheel.UserData = "wheel";
+                wheel2.UserData = "wheel2";
+                body.UserData = "body";
             }
         }
     }

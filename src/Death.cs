@@ -149,6 +149,8 @@ namespace Afterdeath {
 
                     }
 
+                } else {
+                    jumpImpulse = -jumpConstant;
                 }
                 Trace.WriteLine("Impulse1: " + jumpImpulse.ToString());
                 if ((onLeftWall && jumpImpulse.X <= 0) || (onRightWall && jumpImpulse.X >= 0)) {
@@ -221,6 +223,8 @@ namespace Afterdeath {
                     }
                 } else {
                     Trace.WriteLine("Gamepad not connected.");
+                    jumpImpulse.Y = -wallJumpConstant.Y - walkSpeed;
+                    jumpImpulse.X = onRightWall ? -wallJumpConstant.X / 2f : wallJumpConstant.X / 2f;
                 }
                 LinearVelocity = Vector2.UnitX * body.LinearVelocity.X;
                 Trace.WriteLine("WallImpulse: " + jumpImpulse.ToString());
@@ -257,7 +261,7 @@ namespace Afterdeath {
                         }
                         drawLeft = false;
                         var tmp = input.getLeftStick(ControllingPlayer).X + .2f;
-                        setMotorSpeed(walkSpeed * MathHelper.Clamp(tmp, jumpMaxTime, 1));
+                        setMotorSpeed(walkSpeed * MathHelper.Clamp(tmp, .3f, 1));
                     }
                 }
             } else if (input.IsInputLeft(ControllingPlayer)) {

@@ -22,7 +22,7 @@ namespace Afterdeath
         public World world;
 
         private Body body;
-        private float radius;
+        private float radius = 0.46f;
         private const float walkSpeed = 16;
         private const float runSpeed = 30;
         private float sensorLength=4f;
@@ -91,7 +91,7 @@ namespace Afterdeath
             this.eyeTexture = texture;
             this.eyeTexture2 = texture2;
             startPosition = position - Vector2.UnitY * 100f;
-            body = BodyFactory.CreateCircle(world, 0.46f, 40f, startPosition);
+            body = BodyFactory.CreateCircle(world, radius, 40f, ConvertUnits.ToSimUnits(startPosition));
             body.BodyType = BodyType.Dynamic;
             body.CollisionCategories = Category.Cat2;
             body.Restitution = 1.0f;
@@ -171,6 +171,8 @@ namespace Afterdeath
                         jumpImpulse.X = lStick.X * (jumpConstantX.X - jumpConstantX.Y * Math.Abs(lStick.Y));
                     }
                 }
+                else
+                    jumpImpulse = -jumpConstant;
                 
                 System.Diagnostics.Trace.WriteLine("Impulse1: " + jumpImpulse.ToString());
                 System.Diagnostics.Trace.WriteLine("ActivityJumping:    "+activity.ToString());
@@ -244,6 +246,8 @@ namespace Afterdeath
                 }
                 else {
                     System.Diagnostics.Trace.WriteLine("Gamepad not connected.");
+                    jumpImpulse.Y = -wallJumpConstant.Y;
+                    jumpImpulse.X = disableRight ? -wallJumpConstant.X : wallJumpConstant.X;
                 }
                 LinearVelocity = Vector2.UnitX * body.LinearVelocity.X;
                 System.Diagnostics.Trace.WriteLine("WallImpulse: " + jumpImpulse.ToString());
@@ -565,7 +569,7 @@ namespace Afterdeath
        
         public virtual void checkPosition(Vector2 positionToVerify)
         {
-            if (body.Position != positionToVerify)
+            if (body.Position != ConvertUnits.ToSimUnits(positionToVerify))
             {
                 Position = positionToVerify;
             }
