@@ -52,7 +52,7 @@ namespace Afterdeath
         {
             get { return _zoom; }
             set { _zoom = value; if (_zoom < 0.1f) _zoom = 0.1f;
-            cameraBound /= 3;
+            cameraBound = defaultcameraBound / _zoom;
             }
         }
 

@@ -102,7 +102,7 @@ namespace Afterdeath
                     {
                         case "CaptainBuzzkill":
 
-                            if (levelTime >= levelTimeList[index] - 0.017 && this.buzzkill.Position.X >= this.positionList[index].X - 64 && this.buzzkill.Position.X <= this.positionList[index].X + 64 && this.buzzkill.Position.Y >= this.positionList[index].Y - 64 && this.buzzkill.Position.Y <= this.positionList[index].Y + 64 && this.index < levelTimeList.Count - 1)
+                            if (this.index < levelTimeList.Count - 1 && levelTime >= levelTimeList[index] - 0.017 && this.buzzkill.Position.X >= this.positionList[index].X - 64 && this.buzzkill.Position.X <= this.positionList[index].X + 64 && this.buzzkill.Position.Y >= this.positionList[index].Y - 64 && this.buzzkill.Position.Y <= this.positionList[index].Y + 64)
                             {
                                 scriptInput.setCurrentGamePadStates(gamePadStateList[index], 0);
                                 index++;
@@ -192,6 +192,7 @@ namespace Afterdeath
         public void Reset()
         {
             levelTime = 0.0f;
+            index = 0;
             
             #region InputCaptureReset
             if (captureInput)

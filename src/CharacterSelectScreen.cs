@@ -104,11 +104,11 @@ namespace Afterdeath
                     {
                         message[2] = message[1];
                     }
-                    if (unlockedCharacterList.Count >= 3)
+                    if (unlockedCharacterList.Count >= 4)
                     {
                         message[1] = message[0];
                     }
-                    if (unlockedCharacterList.Count >= 3)
+                    if (unlockedCharacterList.Count >= 4)
                     {
                         message[0] = characterText[unlockedCharacterList[selection]];
                     }
@@ -138,11 +138,11 @@ namespace Afterdeath
                         selection++;
                     }
 
-                    if (unlockedCharacterList.Count >= 3)
+                    if (unlockedCharacterList.Count >= 4)
                     {
                         message[0] = message[1];
                     }
-                    if (unlockedCharacterList.Count >= 3)
+                    if (unlockedCharacterList.Count >= 4)
                     {
                         message[1] = message[2];
                     }

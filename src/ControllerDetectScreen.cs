@@ -96,7 +96,7 @@ namespace Afterdeath
             {
                 if (input.CurrentGamePadStates[i].IsConnected)
                 {
-                    if (input.CurrentGamePadStates[i].IsButtonDown(Buttons.A) || input.CurrentGamePadStates[i].IsButtonDown(Buttons.B) || input.CurrentGamePadStates[i].IsButtonDown(Buttons.X) || input.CurrentGamePadStates[i].IsButtonDown(Buttons.Y) || input.CurrentGamePadStates[i].IsButtonDown(Buttons.LeftShoulder) || input.CurrentGamePadStates[i].IsButtonDown(Buttons.RightShoulder) || input.CurrentGamePadStates[i].IsButtonDown(Buttons.LeftTrigger) || input.CurrentGamePadStates[i].IsButtonDown(Buttons.RightTrigger) || input.CurrentGamePadStates[i].IsButtonDown(Buttons.Back) || input.CurrentGamePadStates[i].IsButtonDown(Buttons.Start))
+                    if (input.IsNewButtonPress(Buttons.A, (ExtendedPlayerIndex)i, out selectingPlayer) || input.IsNewButtonPress(Buttons.B, (ExtendedPlayerIndex)i, out selectingPlayer) || input.IsNewButtonPress(Buttons.X, (ExtendedPlayerIndex)i, out selectingPlayer) || input.IsNewButtonPress(Buttons.Y, (ExtendedPlayerIndex)i, out selectingPlayer) || input.IsNewButtonPress(Buttons.LeftShoulder, (ExtendedPlayerIndex)i, out selectingPlayer) || input.IsNewButtonPress(Buttons.RightShoulder, (ExtendedPlayerIndex)i, out selectingPlayer) || input.IsNewButtonPress(Buttons.LeftTrigger, (ExtendedPlayerIndex)i, out selectingPlayer) || input.IsNewButtonPress(Buttons.RightTrigger, (ExtendedPlayerIndex)i, out selectingPlayer) || input.IsNewButtonPress(Buttons.Back, (ExtendedPlayerIndex)i, out selectingPlayer) || input.IsNewButtonPress(Buttons.Start, (ExtendedPlayerIndex)i, out selectingPlayer))
                     {
                         PromptSaveDevice(i);
                     }

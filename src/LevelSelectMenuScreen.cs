@@ -113,7 +113,7 @@ namespace Afterdeath
                     sdistance = 4;// initialize an extremely high distance so that everything is less than it
                     nextLevel = selectedLevel;
 
-                    for (int i = 0; i < pointerList[selectedLevel].Count; i++)
+                    for (int i = 0; i < mapAngles[selectedLevel].Length; i++)
                     {
                         float trash = mapAngle - 1.4f;
                         if (mapAngles[selectedLevel][i] > MathHelper.PiOver2 && trash <= -MathHelper.Pi)
@@ -135,9 +135,9 @@ namespace Afterdeath
                             trashTwo = MathHelper.TwoPi + trashTwo;
                         }
 
-                        if (mapAngles[selectedLevel][i] > Math.Min(trash, trashTwo) && mapAngles[selectedLevel][i] < Math.Max(trashTwo, trash))
+                        if (pointerList[selectedLevel].Contains(worlds.WorldDatas[selectedWorld].LevelDatas[selectedLevel].pointer[i]) && mapAngles[selectedLevel][i] > Math.Min(trash, trashTwo) && mapAngles[selectedLevel][i] < Math.Max(trashTwo, trash))
                         {
-                            distance = Math.Abs(Math.Abs(mapAngles[selectedLevel][i]) - Math.Abs((trash + trashTwo) / 2));
+                            distance = Math.Abs(mapAngles[selectedLevel][i] - (trash + trashTwo) / 2);
                             if (distance < sdistance)
                             {
                                 sdistance = distance;

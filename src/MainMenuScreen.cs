@@ -218,7 +218,7 @@ namespace Afterdeath
             }
             catch
             {
-                throw new Exception("Save data could not be read.");
+                Global.playerProgress = null;
             }
         };
 
@@ -231,7 +231,7 @@ namespace Afterdeath
                                           Global.fileName_progress, LoadFileAction);
                 
             }
-            else
+            if (!((ISaveDevice)Global.SaveDevice).FileExists(Global.containerName, Global.fileName_progress) || Global.playerProgress == null)
             {
                 Global.playerProgress = new Progress();
                 Global.playerProgress.itemsObtained = 0;

@@ -47,6 +47,7 @@ namespace Afterdeath
                         musicTrack.Volume -= 0.0001f;
                     }
                     musicTrack.Stop();
+                    musicTrack.Dispose();
                 }
 
                 musicTrack = new OggSong(filename);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using EasyStorage;
 using Xunit;
 
 namespace Afterdeath.Tests
@@ -35,8 +36,11 @@ namespace Afterdeath.Tests
         {
             host.FreshSaves();
             host.Show(new BackgroundScreen(), new ControllerDetectScreen());
+            int devices = host.Game.Components.OfType<SharedSaveDevice>().Count();
             Press(Keys.Tab, 8);
             Assert.IsType<ControllerSetupScreen>(host.Top);
+            // Start held for eight frames asks for one save device.
+            Assert.Equal(devices + 1, host.Game.Components.OfType<SharedSaveDevice>().Count());
 
             foreach (Keys key in new[] { Keys.X, Keys.A, Keys.Y, Keys.B, Keys.O, Keys.W, Keys.P, Keys.Q, Keys.Tab })
                 Press(key);
@@ -119,6 +123,18 @@ namespace Afterdeath.Tests
                          new object[] { Global.musicVolume, Global.effectsVolume, Global.displayTimer,
                                         Global.displayGuide, Global.displayThumbstick, Global.fullscreen });
             Assert.Equal(new[] { "1", "1", "False", "True", "False", "False" }, host.SavedLines(Global.fileName_options));
+        }
+
+        [Fact]
+        public void UnreadableProgressGivesNewProgress()
+        {
+            host.FreshSaves();
+            WriteSave(Global.fileName_progress, "not progress");
+            host.Invoke(() => Global.playerProgress = null);
+
+            host.Show(new BackgroundScreen(), new ControllerDetectScreen(), new MainMenuScreen());
+            Assert.False(Global.playerProgress.WorldDatas[0].LevelDatas[0].completed);
+            Assert.Equal("Aristotle", Global.playerProgress.SoulCollection.soul[0].name);
         }
 
         #endregion

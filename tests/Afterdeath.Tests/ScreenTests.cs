@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
@@ -78,6 +79,22 @@ namespace Afterdeath.Tests
             Assert.IsType<MessageBoxScreen>(host.Top);
             host.Press(Keys.Enter);
             Assert.True(ExitRequested());
+        }
+
+        [Fact]
+        public void ThreeProtagonistsKeepTheirPlacesWhenTheChoiceWraps()
+        {
+            CharacterSelectScreen select = new CharacterSelectScreen(null, new List<int> { 0, 1, 2 }, null);
+            host.Show(new BackgroundScreen(), select);
+            host.Frames(15);
+            List<string> shown = GameHost.Field<List<string>>(select, "message");
+            string[] all = shown.ToArray();
+
+            // Left from the first wraps to the last, right from there wraps back to the first.
+            host.Press(Keys.Left);
+            Assert.Equal(all, shown);
+            host.Press(Keys.Right);
+            Assert.Equal(all, shown);
         }
 
         #endregion
