@@ -137,6 +137,7 @@ namespace Afterdeath
                     activeHazardList[i].IsSensor = false;
                     hazardList.Add(activeHazardList[i]);
                     activeHazardList.RemoveAt(i);
+                    i--;
                 }
             }
         }
@@ -152,7 +153,7 @@ namespace Afterdeath
             {
                 spriteBatch.Draw(hazardTexture, new Rectangle((int)ConvertUnits.ToDisplayUnits(activeHazardList[i].Position.X) - 16,
                     (int)ConvertUnits.ToDisplayUnits(activeHazardList[i].Position.Y) - 16, 32, 32),
-                    null, Color.White, 0, Vector2.One * 16, SpriteEffects.None, 0.0f);
+                    null, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
             }
         }
 

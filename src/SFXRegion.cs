@@ -98,7 +98,7 @@ namespace Afterdeath
 
             soundEffectInstance = soundEffect.CreateInstance();
 
-            if (loop)
+            if (this.loop)
             {
                 soundEffectInstance.IsLooped = true;
             }

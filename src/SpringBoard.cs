@@ -77,9 +77,9 @@ namespace Afterdeath
 
         public void Draw(SpriteBatch spriteBatch)
         {
-            spriteBatch.Draw(texture, new Rectangle((int)(ConvertUnits.ToDisplayUnits(board.Position.X) - length / 2),
-                                                    (int)(ConvertUnits.ToDisplayUnits(board.Position.Y) - height / 2), (int)length + 8, (int)height),
-                                                    null, Color.White, board.body.Rotation, Vector2.Zero, SpriteEffects.None, 0);
+            spriteBatch.Draw(texture, new Rectangle((int)ConvertUnits.ToDisplayUnits(board.Position.X),
+                                                    (int)ConvertUnits.ToDisplayUnits(board.Position.Y), (int)length + 8, (int)height),
+                                                    null, Color.White, board.body.Rotation, new Vector2(texture.Width / 2, texture.Height / 2), SpriteEffects.None, 0);
         }
     }
 }

@@ -104,6 +104,11 @@ namespace Afterdeath
                     sourceTextureList.Add(sourceTexture);
 
                     break;
+
+                default:
+                    textureLookup.TryGetValue(animationType, out sourceTexture);
+                    sourceTextureList.Add(sourceTexture);
+                    break;
             }
         }
 

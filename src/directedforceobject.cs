@@ -187,8 +187,8 @@ namespace Afterdeath
         private void pingContacts(World world)
         {
             clearQueue();
-            if (castRay(world, ConvertUnits.ToSimUnits(Vector2.UnitX * (region.X + region.Width / 2) + Vector2.UnitY * (region.Y + region.Height)), ConvertUnits.ToSimUnits(Vector2.UnitX * (region.X + region.Width / 2) + Vector2.UnitY * (region.Y))) ||
-                castRay(world, ConvertUnits.ToSimUnits(Vector2.UnitX * (region.X + 0.1f) + Vector2.UnitY * (region.Y + region.Height)), ConvertUnits.ToSimUnits(Vector2.UnitX * (region.X - 0.3f) + Vector2.UnitY * (region.Y))) ||
+            if (castRay(world, ConvertUnits.ToSimUnits(Vector2.UnitX * (region.X + region.Width / 2) + Vector2.UnitY * (region.Y + region.Height)), ConvertUnits.ToSimUnits(Vector2.UnitX * (region.X + region.Width / 2) + Vector2.UnitY * (region.Y))) |
+                castRay(world, ConvertUnits.ToSimUnits(Vector2.UnitX * (region.X + 0.1f) + Vector2.UnitY * (region.Y + region.Height)), ConvertUnits.ToSimUnits(Vector2.UnitX * (region.X - 0.3f) + Vector2.UnitY * (region.Y))) |
                 castRay(world, ConvertUnits.ToSimUnits(Vector2.UnitX * (region.X + region.Width - 0.1f) + Vector2.UnitY * (region.Y + region.Height)), ConvertUnits.ToSimUnits(Vector2.UnitX * (region.X + region.Width + 0.3f) + Vector2.UnitY * (region.Y))))
             {
                 while (forceQueue.Count > 0)

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using FarseerPhysics.Dynamics;
+using FarseerPhysics.Factories;
 using Nuclex.Input;
 using Xunit;
 using static Afterdeath.Tests.GameHost;
@@ -42,6 +44,55 @@ namespace Afterdeath.Tests
             Assert.Equal(112f, landed.X);
             Assert.Equal(337f, landed.Y, 0.5f);
             Assert.Equal(landed.Y, Read(() => death.Position).Y, 0.1f);
+        }
+
+        [Fact]
+        public void UpdraftLiftsDeathAtItsEdgeWhileAStoneSitsInItsMiddle()
+        {
+            GameplayScreen screen = Play(0, 1);
+            Death death = Field<Death>(screen, "death");
+
+            // The updraft spans x 896-928 over the floor at y = 384. A 50 kg stone, too heavy to
+            // lift, sits in its middle; Death stands with his wheel across its left edge.
+            host.Invoke(() => BodyFactory.CreateRectangle(Field<World>(screen, "world"), 0.5f, 0.5f, 200f,
+                ConvertUnits.ToSimUnits(new Vector2(912, 376)), "stone").BodyType = BodyType.Dynamic);
+            host.Invoke(() => death.Position = new Vector2(892, 337));
+            host.Frames(30);
+
+            Assert.True(Read(() => death.Position.Y) < 300f);
+        }
+
+        [Fact]
+        public void HazardSpringBoardAndStaticAnimationAreDrawnOverTheirPlaces()
+        {
+            SpringBoard springBoard = Field<List<SpringBoard>>(Play(0, 1), "springboards")[0];
+            Body board = Field<PhysicsObject>(springBoard, "board").body;
+            float length = Field<float>(springBoard, "length");
+            Texture2D white = null;
+            DropHazard hazard = null;
+            host.Invoke(() =>
+            {
+                white = new Texture2D(host.Game.GraphicsDevice, 32, 32);
+                white.SetData(Enumerable.Repeat(Color.White, 32 * 32).ToArray());
+                hazard = new DropHazard(new World(Vector2.Zero), new Vector2(640, 360), new Vector2(1280, 720), white);
+                hazard.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(3)));
+                board.Rotation = 0.3f;
+            });
+
+            // The hazard's 32 px ball is drawn around its body at (640, 360).
+            Assert.All(Drawn(Matrix.Identity, hazard.Draw, new Rectangle(625, 345, 30, 30)), c => Assert.Equal(Color.White, c));
+
+            // The board, turned as the spring flexes, is drawn along its body from end to end.
+            Vector2 centre = ConvertUnits.ToDisplayUnits(Read(() => board.Position));
+            Vector2 along = new Vector2((float)Math.Cos(0.3), (float)Math.Sin(0.3)) * (length / 2 - 2);
+            Matrix view = Matrix.CreateTranslation(640 - centre.X, 360 - centre.Y, 0);
+            foreach (Vector2 point in new[] { Vector2.Zero, along, -along })
+                Assert.NotEqual(Color.Black, Drawn(view, springBoard.Draw, new Rectangle(640 + (int)point.X, 360 + (int)point.Y, 1, 1))[0]);
+
+            // A static animation of none of the animated kinds draws its own tile over its region.
+            StaticAnimation stone = new StaticAnimation(null, new Rectangle(0, 0, 64, 64), "stone", white,
+                new Dictionary<string, Rectangle> { { "stone", new Rectangle(0, 0, 32, 32) } }, SpriteEffects.None, new Random(1));
+            Assert.Equal(Color.White, Drawn(Matrix.Identity, stone.Draw, new Rectangle(10, 10, 1, 1))[0]);
         }
 
         [Fact]
@@ -155,6 +206,24 @@ namespace Afterdeath.Tests
                     return true;
             }
             return false;
+        }
+
+        /// <summary>
+        /// The pixels of the area after the draw alone, on black, through the view.
+        /// </summary>
+        Color[] Drawn(Matrix view, Action<SpriteBatch> draw, Rectangle area)
+        {
+            Color[] pixels = new Color[area.Width * area.Height];
+            host.Invoke(() =>
+            {
+                SpriteBatch spriteBatch = new SpriteBatch(host.Game.GraphicsDevice);
+                host.Game.GraphicsDevice.Clear(Color.Black);
+                spriteBatch.Begin(SpriteSortMode.Deferred, null, null, null, null, null, view);
+                draw(spriteBatch);
+                spriteBatch.End();
+                host.Game.GraphicsDevice.GetBackBufferData(area, pixels, 0, pixels.Length);
+            });
+            return pixels;
         }
 
         T Read<T>(Func<T> read)
