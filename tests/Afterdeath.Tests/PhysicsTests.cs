@@ -52,7 +52,7 @@ namespace Afterdeath.Tests
             GameplayScreen screen = Play(0, 1);
             Death death = Field<Death>(screen, "death");
 
-            // The updraft spans x 896-928 over the floor at y = 384. A 50 kg stone, too heavy to
+            // The updraft rises from the step at x 896-928, y = 384. A 50 kg stone, too heavy to
             // lift, sits in its middle; Death stands with his wheel across its left edge.
             host.Invoke(() => BodyFactory.CreateRectangle(Field<World>(screen, "world"), 0.5f, 0.5f, 200f,
                 ConvertUnits.ToSimUnits(new Vector2(912, 376)), "stone").BodyType = BodyType.Dynamic);
@@ -216,11 +216,13 @@ namespace Afterdeath.Tests
             Color[] pixels = new Color[area.Width * area.Height];
             host.Invoke(() =>
             {
-                SpriteBatch spriteBatch = new SpriteBatch(host.Game.GraphicsDevice);
-                host.Game.GraphicsDevice.Clear(Color.Black);
-                spriteBatch.Begin(SpriteSortMode.Deferred, null, null, null, null, null, view);
-                draw(spriteBatch);
-                spriteBatch.End();
+                using (SpriteBatch spriteBatch = new SpriteBatch(host.Game.GraphicsDevice))
+                {
+                    host.Game.GraphicsDevice.Clear(Color.Black);
+                    spriteBatch.Begin(SpriteSortMode.Deferred, null, null, null, null, null, view);
+                    draw(spriteBatch);
+                    spriteBatch.End();
+                }
                 host.Game.GraphicsDevice.GetBackBufferData(area, pixels, 0, pixels.Length);
             });
             return pixels;
