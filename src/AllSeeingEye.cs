@@ -306,6 +306,7 @@ namespace Afterdeath
                     else
                     {
                         eyeball.LinearDamping = 0;
+                        brakeEnabled = false;
                     }
                 }
                 else

@@ -355,7 +355,7 @@ namespace Afterdeath
             else
             {
                 setMotorSpeed(0f);
-                if (OnGround && CharActivity != Activity.Idle && CharActivity != Activity.Walk)
+                if (OnGround && CharActivity != Activity.Idle && CharActivity != Activity.None)
                 {
                     CharActivity = Activity.None;
                     Trace.WriteLine("Activityr:    " + CharActivity.ToString());
@@ -735,7 +735,7 @@ namespace Afterdeath
                     {
                         if (OnGround)
                         {
-                            if (input.IsInputLeft(ControllingPlayer) || input.IsInputLeft(ControllingPlayer)) {
+                            if (input.IsInputLeft(ControllingPlayer) || input.IsInputRight(ControllingPlayer)) {
                                 CharActivity = Activity.Run;
                             }
                             else

@@ -368,6 +368,7 @@ namespace Afterdeath
                 jumpPress = true;
                 setMotorSpeed(0);
                 JumpCount++;
+                Global.playerProgress.totalJumps++;
             }
         }
 

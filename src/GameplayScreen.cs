@@ -1171,6 +1171,7 @@ namespace Afterdeath
                                     switch (objProp.Value)
                                     {
                                         case "spikes":
+                                            movingObjectShadows.Add(null);
                                             break;
                                         case "spark":
                                             // The starting position lifts the hull a little above
@@ -1392,6 +1393,7 @@ namespace Afterdeath
                             {
                                 lightColor = Color.DarkBlue;
                             }
+                            offset = Vector2.Zero;
                             objectProperties.TryGetValue("offset.X", out objProp);
                             if (objProp.AsSingle.HasValue)
                             {
@@ -1644,9 +1646,8 @@ namespace Afterdeath
                 for (int i = 0; i < movingObjects.Count; i++)
                 {
                     movingObjects[i].Update(gameTime);
-                    // The count check keeps hull reads inside the shadow list, which can be
-                    // shorter than the object list because spikes objects add no hull.
-                    if (movingObjectShadows.Count > i)
+                    // Spikes objects add no hull, so their place in the shadow list is null.
+                    if (movingObjectShadows[i] != null)
                     {
                         movingObjectShadows[i].Position = ConvertUnits.ToDisplayUnits(movingObjects[i].loopbody.Position);
                     }
@@ -3956,7 +3957,7 @@ namespace Afterdeath
         {
             bool firstSelection = false;
 
-            for (int i = 0; i < activeCharacterList.Count - 1; i++)
+            for (int i = 0; i < activeCharacterList.Count; i++)
             {
                 if (activeCharacterList[i] == selection)
                 {

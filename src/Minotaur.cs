@@ -336,9 +336,10 @@ namespace Afterdeath
 
         public void checkPosition(Vector2 positionToVerify)
         {
-            if (body.Position != positionToVerify ||
-                wheel.Position != positionToVerify + ConvertUnits.ToSimUnits(Vector2.UnitY * upperBodyHeight / 2) ||
-                wheel2.Position != positionToVerify - ConvertUnits.ToSimUnits(Vector2.UnitY * upperBodyHeight / 2))
+            Vector2 bodyPosition = ConvertUnits.ToSimUnits(positionToVerify - Vector2.UnitY * centerOffset);
+            if (body.Position != bodyPosition ||
+                wheel.Position != bodyPosition + ConvertUnits.ToSimUnits(Vector2.UnitY * upperBodyHeight / 2) ||
+                wheel2.Position != bodyPosition - ConvertUnits.ToSimUnits(Vector2.UnitY * upperBodyHeight / 2))
                 Position = positionToVerify;
         }
 

@@ -33,7 +33,6 @@ namespace Afterdeath
             textureList.Add(sourceTexture);
             textureLookup.TryGetValue("shambler3", out sourceTexture);
             textureList.Add(sourceTexture);
-            sourceTexture = textureList[activeTexture];
             animInterval = 0.2f;
 
             this.effects = effects;
@@ -53,6 +52,7 @@ namespace Afterdeath
                     activeTexture++;
                 }
             }
+            sourceTexture = textureList[activeTexture];
 
             this.rand = rand;
         }

@@ -573,6 +573,7 @@ namespace Afterdeath
                             if (OnWall)
                             {
                                 CharActivity = Activity.Slide;
+                                slideTime = 0;
                                 Trace.WriteLine("Activityr:    " + CharActivity.ToString());
                             }
                             else
