@@ -8,8 +8,10 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using FuncWorks.XNA.XTiled;
+using Krypton;
 using Nuclex.Input;
 using Xunit;
 using static Afterdeath.Tests.GameHost;
@@ -189,13 +191,87 @@ namespace Afterdeath.Tests
             Assert.NotEqual(seen[1], seen[0]);
         }
 
+        /// <summary>
+        /// A character chosen again after another is the one built for it before, whichever was
+        /// built last.
+        /// </summary>
+        [Fact]
+        public void ACharacterChosenAgainIsTheOneBuiltBefore()
+        {
+            GameplayScreen screen = Play(0, 2);
+            host.Frames(5);
+            Death death = Field<Death>(screen, "death");
+            host.Invoke(() => screen.selectCharacter((int)Characters.AllSeeingEye));
+            object eye = Field<object>(screen, "eye");
+            host.Invoke(() => screen.selectCharacter((int)Characters.Death));
+            host.Invoke(() => screen.selectCharacter((int)Characters.AllSeeingEye));
+            Assert.Same(death, Field<Death>(screen, "death"));
+            Assert.Same(eye, Field<object>(screen, "eye"));
+        }
+
+        /// <summary>
+        /// A spikes object casts no shadow: the hulls of the moving objects after it in the map
+        /// still follow their own bodies.
+        /// </summary>
+        [Fact]
+        public void MovingObjectsAfterASpikesObjectKeepTheirOwnShadows()
+        {
+            GameplayScreen screen = Play(2, 1, map =>
+            {
+                ObjectLayer layer = map.ObjectLayers.Single(l => l.Name == "MovingObject");
+                MapObject spikes = new MapObject();
+                Set(spikes, "Name", "spikes1");
+                Set(spikes, "Bounds", new Rectangle(640, 352, 32, 32));
+                Set(spikes, "Properties", new Dictionary<string, Property> { { "texture", new Property { Value = "spikes" } } });
+                Set(layer, "MapObjects", new[] { spikes }.Concat(layer.MapObjects).ToArray());
+            });
+            host.Frames(30, false);
+            List<MovingObject> objects = Field<List<MovingObject>>(screen, "movingObjects");
+            List<ShadowHull> shadows = Field<List<ShadowHull>>(screen, "movingObjectShadows");
+            Assert.Equal(ConvertUnits.ToDisplayUnits(objects.Last().loopbody.Position), shadows.Last().Position);
+        }
+
+        /// <summary>
+        /// The Traveler's wall slide pushes him off the wall the harder the longer it lasts. One
+        /// that starts as he runs off a ledge onto a wall starts from nothing, not from where an
+        /// earlier slide, ended by landing, left off.
+        /// </summary>
+        [Fact]
+        public void TheTravelerRunningOntoAWallStartsAFreshSlide()
+        {
+            GameplayScreen screen = Play(0, 2);
+            host.Frames(5);
+            host.Invoke(() => screen.selectCharacter((int)Characters.TheTraveler));
+            TheTraveler traveler = Field<TheTraveler>(screen, "traveler");
+
+            // Running left off a height, he falls onto the level's left wall, slides and lands.
+            host.Hold(Keys.S, Keys.O);
+            host.Invoke(() => traveler.Position = new Vector2(400, 340));
+            host.Frames(40, false);
+            host.Invoke(() => traveler.Position = new Vector2(150, 60));
+            host.Frames(90, false);
+            Assert.True(traveler.OnGround);
+
+            // Off a ledge for longer than a step takes, running against the wall.
+            host.Invoke(() =>
+            {
+                traveler.Position = new Vector2(44, 150);
+                traveler.CharActivity = Activity.Run;
+                traveler.SepTime = 0.3f;
+            });
+            host.Frames(1, false);
+            host.Release(Keys.S, Keys.O);
+            Assert.Equal(Activity.Slide, traveler.CharActivity);
+            Assert.Equal(0f, Field<float>(traveler, "slideTime"));
+        }
+
         #region Helpers
 
         /// <summary>
         /// Starts as the program does, with a fresh progress and the main menu's title music, and
         /// puts the level on as level select does, played with the keyboard pad.
         /// </summary>
-        GameplayScreen Play(int world, int level)
+        GameplayScreen Play(int world, int level, Action<Map> edit = null)
         {
             host.FreshSaves();
             host.Show();
@@ -211,6 +287,8 @@ namespace Afterdeath.Tests
                 host.Screens.AddScreen(map, null);
                 host.Screens.RemoveScreen(map);
                 screen = new GameplayScreen(world, level - 1, "", @"Levels\" + world + @"\" + level, Global.worldColors[world], new Vector2(0f, 64f), host.Screens.krypton, Field<List<int>[]>(map, "pointerList"), Music(world, level), 0);
+                if (edit != null)
+                    typeof(GameplayScreen).GetField("content", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, new EditedMapContent(host.Game.Services, edit));
                 host.Screens.AddScreen(screen, ExtendedPlayerIndex.FifthController);
             });
             return screen;
@@ -224,6 +302,31 @@ namespace Afterdeath.Tests
         {
             typeof(GameplayScreen).GetField("levelTimer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, 12f);
             host.Frames(61);
+        }
+
+        /// <summary>Loads the game's content, handing each map to the edit as it is read.</summary>
+        class EditedMapContent : ContentManager
+        {
+            readonly Action<Map> edit;
+
+            public EditedMapContent(IServiceProvider services, Action<Map> edit) : base(services, "Content")
+            {
+                this.edit = edit;
+            }
+
+            public override T Load<T>(string assetName)
+            {
+                T asset = base.Load<T>(assetName);
+                if (asset is Map)
+                    edit(asset as Map);
+                return asset;
+            }
+        }
+
+        /// <summary>Sets a property of a map's object, whose setters only the map reader can reach.</summary>
+        static void Set(object owner, string property, object value)
+        {
+            owner.GetType().GetProperty(property).SetValue(owner, value);
         }
 
         static void AssertProperties(XElement owner, Dictionary<string, Property> properties)
