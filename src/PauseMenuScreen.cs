@@ -73,7 +73,7 @@ namespace Afterdeath
                         howToMenuEntry = new MenuEntry("How To Be Sinister Squirrel");
                         break;
                     case Characters.SaccharineSaviors:;
-                        howToMenuEntry = new MenuEntry("How To Be All-Seeing Eye");
+                        howToMenuEntry = new MenuEntry("How To Be Saccharine Saviors");
                         break;
                     case Characters.TheTraveler:;
                         howToMenuEntry = new MenuEntry("How To Be The Traveler");
