@@ -224,14 +224,15 @@ namespace Afterdeath
 
         private static void LoadPlayerProgress()
         {
-            if (((ISaveDevice)Global.SaveDevice).FileExists(Global.containerName, Global.fileName_progress))
+            bool saved = ((ISaveDevice)Global.SaveDevice).FileExists(Global.containerName, Global.fileName_progress);
+            if (saved)
             {
                 
                 ((ISaveDevice)Global.SaveDevice).Load(Global.containerName,
                                           Global.fileName_progress, LoadFileAction);
                 
             }
-            if (!((ISaveDevice)Global.SaveDevice).FileExists(Global.containerName, Global.fileName_progress) || Global.playerProgress == null)
+            if (!saved || Global.playerProgress == null)
             {
                 Global.playerProgress = new Progress();
                 Global.playerProgress.itemsObtained = 0;
