@@ -1047,7 +1047,7 @@ namespace Afterdeath
                             objectProperties.TryGetValue("angle", out objProp);
                             if (objProp.AsSingle.HasValue)
                             {
-                                angle = (float)objProp.AsSingle.Value;
+                                angle = objProp.AsSingle.Value;
                             }
                             objectProperties.TryGetValue("direction", out objProp);
                             if (objProp.AsSingle.HasValue)
@@ -1346,7 +1346,7 @@ namespace Afterdeath
                             objectProperties.TryGetValue("range", out objProp);
                             if (objProp.AsSingle.HasValue)
                             {
-                                lightRange = (float)objProp.AsSingle.Value;
+                                lightRange = objProp.AsSingle.Value;
                             }
                             else
                             {
@@ -1355,7 +1355,7 @@ namespace Afterdeath
                             objectProperties.TryGetValue("angle", out objProp);
                             if (objProp.AsSingle.HasValue)
                             {
-                                lightAngle = (float)objProp.AsSingle.Value;
+                                lightAngle = objProp.AsSingle.Value;
                             }
                             else
                             {
@@ -1364,7 +1364,7 @@ namespace Afterdeath
                             objectProperties.TryGetValue("FOV", out objProp);
                             if (objProp.AsSingle.HasValue)
                             {
-                                lightFOV = (float)objProp.AsSingle.Value;
+                                lightFOV = objProp.AsSingle.Value;
                             }
                             else
                             {
@@ -1373,7 +1373,7 @@ namespace Afterdeath
                             objectProperties.TryGetValue("intensity", out objProp);
                             if (objProp.AsSingle.HasValue)
                             {
-                                lightIntensity = (float)objProp.AsSingle.Value;
+                                lightIntensity = objProp.AsSingle.Value;
                             }
                             else
                             {
@@ -1397,12 +1397,12 @@ namespace Afterdeath
                             objectProperties.TryGetValue("offset.X", out objProp);
                             if (objProp.AsSingle.HasValue)
                             {
-                                offset.X = (float)objProp.AsSingle.Value;
+                                offset.X = objProp.AsSingle.Value;
                             }
                             objectProperties.TryGetValue("offset.Y", out objProp);
                             if (objProp.AsSingle.HasValue)
                             {
-                                offset.Y = (float)objProp.AsSingle.Value;
+                                offset.Y = objProp.AsSingle.Value;
                             }
 
                             // The light sits at the object's centre plus the offset. Bounds (100,
@@ -2029,7 +2029,7 @@ namespace Afterdeath
                     objectProperties.TryGetValue("rotation", out objProp);
                     if (objProp.AsSingle.HasValue)
                     {
-                        rotation = (float)objProp.AsSingle.Value;
+                        rotation = objProp.AsSingle.Value;
                     }
                     else
                     {
@@ -3076,9 +3076,9 @@ namespace Afterdeath
                                 // or (3.5, 5.5) units.
                                 collisionShape = BodyFactory.CreateCircle(
                                     world,
-                                    (float)ConvertUnits.ToSimUnits(12),
+                                    ConvertUnits.ToSimUnits(12),
                                     1.0f,
-                                    new Vector2((float)ConvertUnits.ToSimUnits((i + 0.5f) * map.TileWidth), (float)ConvertUnits.ToSimUnits((j + 0.5f) * map.TileHeight)),
+                                    new Vector2(ConvertUnits.ToSimUnits((i + 0.5f) * map.TileWidth), ConvertUnits.ToSimUnits((j + 0.5f) * map.TileHeight)),
                                     "death"
                                     );
                                 collisionShape.BodyType = BodyType.Static;
@@ -3093,7 +3093,7 @@ namespace Afterdeath
                                 // units.
                                 handHazard = new HandHazard(
                                     world,
-                                    new Vector2((float)ConvertUnits.ToSimUnits((i + 0.5f) * map.TileWidth), (float)ConvertUnits.ToSimUnits((j + 0.5f) * map.TileHeight)),
+                                    new Vector2(ConvertUnits.ToSimUnits((i + 0.5f) * map.TileWidth), ConvertUnits.ToSimUnits((j + 0.5f) * map.TileHeight)),
                                     handHazardTextures.GetRange(0, 3),
                                     layer.Tiles[i][j].Rotation,
                                     layer.Tiles[i][j].Effects,
@@ -3109,7 +3109,7 @@ namespace Afterdeath
                             case ("hand2"):
                                 handHazard = new HandHazard(
                                     world,
-                                    new Vector2((float)ConvertUnits.ToSimUnits((i + 0.5f) * map.TileWidth), (float)ConvertUnits.ToSimUnits((j + 0.5f) * map.TileHeight)),
+                                    new Vector2(ConvertUnits.ToSimUnits((i + 0.5f) * map.TileWidth), ConvertUnits.ToSimUnits((j + 0.5f) * map.TileHeight)),
                                     handHazardTextures.GetRange(3, 3),
                                     layer.Tiles[i][j].Rotation,
                                     layer.Tiles[i][j].Effects,
@@ -3142,7 +3142,7 @@ namespace Afterdeath
                                 // the final false argument, and they add no shadow.
                                 handHazard = new HandHazard(
                                     world,
-                                    new Vector2((float)ConvertUnits.ToSimUnits((i + 0.5f) * map.TileWidth), (float)ConvertUnits.ToSimUnits((j + 0.5f) * map.TileHeight)),
+                                    new Vector2(ConvertUnits.ToSimUnits((i + 0.5f) * map.TileWidth), ConvertUnits.ToSimUnits((j + 0.5f) * map.TileHeight)),
                                     handHazardTextures.GetRange(0, 3),
                                     layer.Tiles[i][j].Rotation,
                                     layer.Tiles[i][j].Effects,
