@@ -204,7 +204,7 @@ namespace Afterdeath
         /// Latch that makes the explosion sound play once during the 4.7 to 5.0 second window, even
         /// though Draw runs many times inside that window.
         /// </summary>
-        bool conditionA;
+        bool explosionSoundPlayed;
         /// <summary>
         /// Pixel position of the moving sprite in the intro. It is pinned until 6 seconds and then
         /// shifted 4.5 pixels per Draw call, so its speed depends on the frame rate.
@@ -2896,9 +2896,9 @@ namespace Afterdeath
                                 // The explosion sound is played through the controller's buzzkill,
                                 // so this needs the Character layer. The latch keeps it to one
                                 // play.
-                                if (!conditionA)
+                                if (!explosionSoundPlayed)
                                 {
-                                    conditionA = true;
+                                    explosionSoundPlayed = true;
                                     charController.buzzkill.buzzkillDeathSound.Play();
                                 }
                                 if (backgroundList.TryGetValue("explosion", out background))
