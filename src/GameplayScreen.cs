@@ -3785,10 +3785,10 @@ namespace Afterdeath
             }
 
             // Check to see whether the selected character has been instantiated before
-            bool firstSelection = false;
+            bool alreadyBuilt = false;
             // A true result means the object already exists and is re-enabled instead of
             // constructed.
-            firstSelection = checkActiveCharacterList(selection);
+            alreadyBuilt = checkActiveCharacterList(selection);
 
             // Deactivate the last playable character
             deactivateCharacter();
@@ -3805,7 +3805,7 @@ namespace Afterdeath
                 case Characters.Death:
                     activeCharacter = Characters.Death;
 
-                    if (firstSelection)
+                    if (alreadyBuilt)
                     {
                         death.enableCharacter();
                     }
@@ -3825,7 +3825,7 @@ namespace Afterdeath
                     // from stick deflection.
                     eyeLight.IsOn = true;
 
-                    if (firstSelection)
+                    if (alreadyBuilt)
                     {
                         eye.enableCharacter();
                     }
@@ -3839,7 +3839,7 @@ namespace Afterdeath
                 case Characters.UndeadIcarus: 
                     activeCharacter = Characters.UndeadIcarus;
 
-                    if (firstSelection)
+                    if (alreadyBuilt)
                     {
                         icarus.enableCharacter();
                     }
@@ -3853,7 +3853,7 @@ namespace Afterdeath
                 case Characters.TheTraveler:
                     activeCharacter = Characters.TheTraveler;
 
-                    if (firstSelection)
+                    if (alreadyBuilt)
                     {
                         traveler.enableCharacter();
                     }
@@ -3867,7 +3867,7 @@ namespace Afterdeath
                 case Characters.CaptainBuzzkill:
                     activeCharacter = Characters.CaptainBuzzkill;
                
-                    if (firstSelection)
+                    if (alreadyBuilt)
                     {
                         buzzkill.enableCharacter();
                     }
@@ -3955,17 +3955,17 @@ namespace Afterdeath
         /// </summary>
         private bool checkActiveCharacterList(int selection)
         {
-            bool firstSelection = false;
+            bool alreadyBuilt = false;
 
             for (int i = 0; i < activeCharacterList.Count; i++)
             {
                 if (activeCharacterList[i] == selection)
                 {
-                    firstSelection = true;
+                    alreadyBuilt = true;
                 }
             }
 
-            return firstSelection;
+            return alreadyBuilt;
         }
 
         /// <summary>
