@@ -61,10 +61,10 @@ namespace Afterdeath
         /// Pixel offset of the on-screen thumbstick knob from its base. Draw sets it to a vector of
         /// length 18 in the stick's direction, or to zero inside the 0.2 dead zone.
         /// </summary>
-        Vector2 drawAngle;
+        Vector2 knobOffset;
         /// <summary>
         /// HandleInput stores the left stick here each input poll. Draw reads it later in the same
-        /// frame to derive angle and drawAngle. The eye light and the guide line compare its
+        /// frame to derive angle and knobOffset. The eye light and the guide line compare its
         /// components against 0.15 and 0.2.
         /// </summary>
         Vector2 leftStick;
@@ -1885,21 +1885,21 @@ namespace Afterdeath
             // gives knob (-18, 0) and angle -1.7.
             if (leftStick.X < 0)
             {
-                drawAngle = -Vector2.UnitX * (float)(Math.Cos(angle) * 18) + Vector2.UnitY * (float)(Math.Sin(angle) * 18);
+                knobOffset = -Vector2.UnitX * (float)(Math.Cos(angle) * 18) + Vector2.UnitY * (float)(Math.Sin(angle) * 18);
                 angle = -1.7f + angle;
             }
             else if(leftStick.X > 0)
             {
                 // Right-pointing sticks set angle to 1.7 - angle. Stick (1, 0) gives knob (18, 0)
                 // and angle 1.7.
-                drawAngle = Vector2.UnitX * (float)(Math.Cos(angle) * 18) + Vector2.UnitY * (float)(Math.Sin(angle) * 18);
+                knobOffset = Vector2.UnitX * (float)(Math.Cos(angle) * 18) + Vector2.UnitY * (float)(Math.Sin(angle) * 18);
                 angle = 1.7f - angle;
             }
             else
             {
                 // With X exactly 0, atan is near plus or minus 1.57, so the knob points straight
                 // up or down. angle becomes 0 for positive Y and 3.14 otherwise.
-                drawAngle = Vector2.UnitX * (float)(Math.Cos(angle) * 18) + Vector2.UnitY * (float)(Math.Sin(angle) * 18);
+                knobOffset = Vector2.UnitX * (float)(Math.Cos(angle) * 18) + Vector2.UnitY * (float)(Math.Sin(angle) * 18);
                 if(leftStick.Y > 0)
                 {
                     angle = 0;
@@ -1913,7 +1913,7 @@ namespace Afterdeath
             // Dead zone: inside 0.2 on both axes the knob rests at its base.
             if (Math.Abs(leftStick.X) < 0.2f && Math.Abs(leftStick.Y) < 0.2f)
             {
-                drawAngle = Vector2.Zero;
+                knobOffset = Vector2.Zero;
             }
 
             if (!debug)
@@ -2587,12 +2587,12 @@ namespace Afterdeath
                 if (Global.displayThumbstick)
                 {
                     // Knob drawn 30 pixels from the left and 620 from the top of the view, offset
-                    // by drawAngle. Y is subtracted because screen y grows downward. The base is
+                    // by knobOffset. Y is subtracted because screen y grows downward. The base is
                     // drawn at depth 0.0002, just behind the knob.
                     spriteBatch.Draw(thumbstick,
                         new Rectangle(
-                            visibleArea.X + 30 + (int)drawAngle.X,
-                            visibleArea.Y + 620 - (int)drawAngle.Y,
+                            visibleArea.X + 30 + (int)knobOffset.X,
+                            visibleArea.Y + 620 - (int)knobOffset.Y,
                             70,
                             71
                         ), null, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.0001f);
