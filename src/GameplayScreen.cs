@@ -3586,11 +3586,11 @@ namespace Afterdeath
             {
                 // add edges in order until you reach back to the first one, then stop
                 // add first two points
-                Vertices a = new Vertices();
+                Vertices outline = new Vertices();
                 // The first edge seeds the chain with both of its vertices and is removed from the
                 // pool.
-                a.Add(edgeList[0].Vertex1);
-                a.Add(edgeList[0].Vertex2);
+                outline.Add(edgeList[0].Vertex1);
+                outline.Add(edgeList[0].Vertex2);
                 edgeList.RemoveAt(0);
 
                 bool closed = false;
@@ -3603,33 +3603,33 @@ namespace Afterdeath
                 while (!closed && (edgeList.Count > 0))
                 {
                     // try to add an index to the end of list
-                    if (a[a.Count - 1] == edgeList[index].Vertex1)
+                    if (outline[outline.Count - 1] == edgeList[index].Vertex1)
                     {
                         // An edge can match in either direction. Its far endpoint is appended
                         // unless that endpoint is the chain's start, which closes the loop instead
                         // of duplicating the vertex.
-                        if (edgeList[index].Vertex2 == a[0])
+                        if (edgeList[index].Vertex2 == outline[0])
                         { // If we're back to the first vertex, end this loop
                             closed = true;
                         }
                         else
                         {
-                            a.Add(edgeList[index].Vertex2);
+                            outline.Add(edgeList[index].Vertex2);
                         }
                         edgeList.RemoveAt(index);
                         // Removing an edge shifts later edges down one slot. The decrement,
                         // together with the increment below, re-tests the same slot.
                         index--;
                     }
-                    else if (a[a.Count - 1] == edgeList[index].Vertex2)
+                    else if (outline[outline.Count - 1] == edgeList[index].Vertex2)
                     {
-                        if (edgeList[index].Vertex1 == a[0])
+                        if (edgeList[index].Vertex1 == outline[0])
                         { // If we're back to the first vertex, end this loop
                             closed = true;
                         }
                         else
                         {
-                            a.Add(edgeList[index].Vertex1);
+                            outline.Add(edgeList[index].Vertex1);
                         }
                         edgeList.RemoveAt(index);
                         index--;
@@ -3650,10 +3650,10 @@ namespace Afterdeath
                 // Drops vertices lying on a straight line between their neighbours. A floor three
                 // tiles long contributes top points at x = 96, 64, 32 and 0, and only the two ends
                 // remain.
-                a = FarseerPhysics.Common.PolygonManipulation.SimplifyTools.CollinearSimplify(a);
+                outline = FarseerPhysics.Common.PolygonManipulation.SimplifyTools.CollinearSimplify(outline);
                 // Splits the possibly concave outline into convex pieces for the hulls. The
                 // physics loop below still uses the whole outline.
-                List<Vertices> _vertList = BayazitDecomposer.ConvexPartition(a);
+                List<Vertices> _vertList = BayazitDecomposer.ConvexPartition(outline);
                 Vector2[] _drawVert;
                 for (int i = 0; i < _vertList.Count; i++)
                 {
@@ -3675,24 +3675,24 @@ namespace Afterdeath
                     }
                 }
 
-                // create a polygon corresponding to the vertices list a
-                Trace.WriteLine("Creating loop: " + a.ToString());
+                // create a polygon corresponding to the outline
+                Trace.WriteLine("Creating loop: " + outline.ToString());
                 switch (data)
                 {
                     case ("ground"):
                         
                         // Ground becomes a single loop body around the whole outline.
-                        loopObject = new LoopPhysicsObject(world, a, data, 0.0f, 0.6f);
+                        loopObject = new LoopPhysicsObject(world, outline, data, 0.0f, 0.6f);
                         break;
 
                     case ("death"):
-                        loopObject = new LoopPhysicsObject(world, a, data, 0.0f, 0.6f);
+                        loopObject = new LoopPhysicsObject(world, outline, data, 0.0f, 0.6f);
                         loopObject.loopbody.UserData = "death";
                         break;
                     case ("springboard"):
                         // Each springboard loop takes the oldest queued anchor side. At least one
                         // anchor must be queued for each loop, or anchorList[0] throws.
-                        springBoard = new SpringBoard(world, a, blank, anchorList[0], 0.0f, 0.6f);
+                        springBoard = new SpringBoard(world, outline, blank, anchorList[0], 0.0f, 0.6f);
                         springboards.Add(springBoard);
                         anchorList.RemoveAt(0);
                         break;
