@@ -1385,8 +1385,7 @@ namespace Afterdeath
                                 // The colour name is looked up as a static property of Color, so
                                 // Gold gives Color.Gold. A name with no such property makes
                                 // GetProperty return null and the GetValue call throw.
-                                Type myType = typeof(Color);
-                                PropertyInfo myPropInfo = myType.GetProperty(objProp.Value);
+                                PropertyInfo myPropInfo = typeof(Color).GetProperty(objProp.Value);
                                 lightColor = (Color)myPropInfo.GetValue(null, null);
                             }
                             else
