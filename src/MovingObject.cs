@@ -326,7 +326,7 @@ namespace Afterdeath
                     loopbody = new PhysicsObject(world, new Vector2(region.X + region.Width / 2, region.Y + region.Height / 2), region.Width, region.Height, 1f, blank, restitution, friction);
                     loopbody.body.IsSensor = true;
                     deathable = true;
-                    sfx = new SFXRegion(world, new Rectangle((int)region.X + region.Width / 2, (int)region.Y + region.Height / 2, region.Width + 200, region.Height + 1500), "lava", objectProperties, soundEffectList, true, false, rand, Vector2.Zero);
+                    sfx = new SFXRegion(world, new Rectangle(region.X + region.Width / 2, region.Y + region.Height / 2, region.Width + 200, region.Height + 1500), "lava", objectProperties, soundEffectList, true, false, rand, Vector2.Zero);
                     break;
                 case "lava_geyser":
                     platform = true;
@@ -1152,7 +1152,7 @@ namespace Afterdeath
                         {
                             spriteBatch.Draw(worldTextureSheet, new Rectangle((int)(ConvertUnits.ToDisplayUnits(loopbody.Position.X) + Math.Cos(rotation) * (x * 160 - region.Width / 2) + Math.Sin(rotation) * (31 + region.Height / 2)), (int)(ConvertUnits.ToDisplayUnits(loopbody.Position.Y) - Math.Cos(rotation) * (31 + region.Height / 2) + Math.Sin(rotation) * (x * 160 - region.Width / 2)), 160, 32), this.sourceTextureList[(x + animFrame) % 7], Color.White, rotation, Vector2.Zero, SpriteEffects.None, .24f);
                         }
-                        spriteBatch.Draw(worldTextureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(loopbody.Position.X), (int)ConvertUnits.ToDisplayUnits(loopbody.Position.Y), (int)region.Width, (int)region.Height), this.sourceTextureList[7], Color.White, rotation, Vector2.UnitX * sourceTextureList[7].Width / 2 + Vector2.UnitY * sourceTextureList[7].Height / 2, SpriteEffects.None, .24f);
+                        spriteBatch.Draw(worldTextureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(loopbody.Position.X), (int)ConvertUnits.ToDisplayUnits(loopbody.Position.Y), region.Width, region.Height), this.sourceTextureList[7], Color.White, rotation, Vector2.UnitX * sourceTextureList[7].Width / 2 + Vector2.UnitY * sourceTextureList[7].Height / 2, SpriteEffects.None, .24f);
                         if (animTime > 0.2f)
                         {
                             animFrame++;
