@@ -739,13 +739,13 @@ namespace Afterdeath
             prismJoint.UpperLimit = Math.Max(cameraBoundMax.X, cameraBoundMax.Y) * 2;
         }
 
-        public void setTrigger(Vector2 lowerApex, Vector2 upperApex)
+        public void setTrigger(Vector2 triggerStart, Vector2 triggerEnd)
         {
-            this.triggerStart = lowerApex;
-            this.triggerEnd = upperApex;
+            this.triggerStart = triggerStart;
+            this.triggerEnd = triggerEnd;
 
             prismJoint.MotorSpeed = 0;
-            rotation = (float)Math.Atan2(upperApex.Y - lowerApex.Y, upperApex.X - lowerApex.X) + (float)Math.PI / 2f;
+            rotation = (float)Math.Atan2(triggerEnd.Y - triggerStart.Y, triggerEnd.X - triggerStart.X) + (float)Math.PI / 2f;
         }
 
         public Boolean InitiateDrop(Fixture fix1, Fixture fix2, Contact contact)
