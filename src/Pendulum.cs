@@ -416,14 +416,14 @@ namespace Afterdeath {
                         }
                         spriteBatch.Draw(textureSheet, new Rectangle((int)(ConvertUnits.ToDisplayUnits(axis.Position.X) + cosRotation * (((axisLength / 32f - 2) * 31) - (axisLength / 2) + 32) - sinRotation * -16f), (int)(ConvertUnits.ToDisplayUnits(axis.Position.Y) + cosRotation * -16f + sinRotation * (((axisLength / 32f - 2) * 31) - (axisLength / 2) + 32)), 32, 32), sourceTextureList[1], Color.White, axis.Rotation, Vector2.Zero, SpriteEffects.None, 0.7f);
                         spriteBatch.Draw(textureSheet, new Rectangle((int)(ConvertUnits.ToDisplayUnits(axis.Position.X) + cosRotation * (((axisLength / 32f - 1) * 31) - (axisLength / 2) + 32) - sinRotation * -16f), (int)(ConvertUnits.ToDisplayUnits(axis.Position.Y) + cosRotation * -16f + sinRotation * (((axisLength / 32f - 1) * 31) - (axisLength / 2) + 32)), 32, 32), sourceTextureList[2], Color.White, axis.Rotation, Vector2.Zero, SpriteEffects.None, 0.7f);
-                        spriteBatch.Draw(textureSheet, new Rectangle((int)(region.X - 4), (int)(region.Y - 63), 192, 128), sourceTextureList[3], Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.7f);
+                        spriteBatch.Draw(textureSheet, new Rectangle(region.X - 4, region.Y - 63, 192, 128), sourceTextureList[3], Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.7f);
                     } else {
                         for (int x = 1; x < axisLength / 32f; x++) {
                             spriteBatch.Draw(textureSheet, new Rectangle((int)(ConvertUnits.ToDisplayUnits(axis.Position.X) + cosRotation * ((x * 31) - (axisLength / 2) + 32) - sinRotation * -16f), (int)(ConvertUnits.ToDisplayUnits(axis.Position.Y) + cosRotation * -16f + sinRotation * ((x * 31) - (axisLength / 2) + 32)), 32, 32), sourceTextureList[0], Color.White, axis.Rotation + (float)(Math.PI / 2), Vector2.Zero, SpriteEffects.None, 0.701f);
                         }
                         spriteBatch.Draw(textureSheet, new Rectangle((int)(ConvertUnits.ToDisplayUnits(axis.Position.X) + cosRotation * (-16f - (axisLength / 2) + 32) - sinRotation * -16f), (int)(ConvertUnits.ToDisplayUnits(axis.Position.Y) + cosRotation * -16f + sinRotation * (-16f - (axisLength / 2) + 32)), 32, 32), sourceTextureList[1], Color.White, axis.Rotation, Vector2.Zero, SpriteEffects.FlipHorizontally, 0.7f);
                         spriteBatch.Draw(textureSheet, new Rectangle((int)(ConvertUnits.ToDisplayUnits(axis.Position.X) + cosRotation * (-47f - (axisLength / 2) + 32) - sinRotation * -16f), (int)(ConvertUnits.ToDisplayUnits(axis.Position.Y) + cosRotation * -16f + sinRotation * (-47f - (axisLength / 2) + 32)), 32, 32), sourceTextureList[2], Color.White, axis.Rotation, Vector2.Zero, SpriteEffects.FlipHorizontally, 0.7f);
-                        spriteBatch.Draw(textureSheet, new Rectangle((int)(region.X + axisLength - 188f), (int)(region.Y - 63), 192, 128), sourceTextureList[3], Color.White, 0, Vector2.Zero, SpriteEffects.FlipHorizontally, 0.7f);
+                        spriteBatch.Draw(textureSheet, new Rectangle((int)(region.X + axisLength - 188f), region.Y - 63, 192, 128), sourceTextureList[3], Color.White, 0, Vector2.Zero, SpriteEffects.FlipHorizontally, 0.7f);
                     }
                     break;
             }
