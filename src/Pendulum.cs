@@ -206,9 +206,8 @@ namespace Afterdeath {
                     vertList.Add(ConvertUnits.ToSimUnits(Vector2.UnitY * 30));
                     vertList.Add(ConvertUnits.ToSimUnits(Vector2.UnitX * 64 + Vector2.UnitY * -30));
                     vertList.Add(Vector2.Zero);
-                    List<Vertices> temp = EarclipDecomposer.ConvexPartition(vertList);
 
-                    blade = BodyFactory.CreateCompoundPolygon(world, temp, 1f);
+                    blade = BodyFactory.CreateCompoundPolygon(world, EarclipDecomposer.ConvexPartition(vertList), 1f);
                     blade.Position = axis.Position + ConvertUnits.ToSimUnits(Vector2.UnitY * axisLength / 2f);
                     blade.UserData = "death";
                     blade.IsSensor = true;
