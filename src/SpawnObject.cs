@@ -141,7 +141,7 @@ namespace Afterdeath {
 		private List<Rectangle> sourceTextureList = new List<Rectangle>();
 		private Texture2D commonTextureSheet;
 		private Texture2D worldTextureSheet;
-		private Texture2D texture1;
+		private Texture2D rotObjectTexture;
 		private Texture2D mLightTexture;
 		private List<Texture2D> textureList;
 		private int bansheeLight;
@@ -164,14 +164,14 @@ namespace Afterdeath {
 		float maxIntensity = 0.3f;
 		bool decreasing = true;
 
-		public SpawnObject(World world, Rectangle spawn, Vector2 cameraBoundMin, Vector2 cameraBoundMax, string objectTypeString, Dictionary<string, Microsoft.Xna.Framework.Audio.SoundEffect> soundEffectList, Texture2D commonTextureSheet, Texture2D worldTextureSheet, Dictionary<string, Rectangle> textureLookup, Dictionary<string, Property> objectProperties, KryptonEngine krypton, Texture2D mLightTexture, Texture2D texture1, Random random) {
+		public SpawnObject(World world, Rectangle spawn, Vector2 cameraBoundMin, Vector2 cameraBoundMax, string objectTypeString, Dictionary<string, Microsoft.Xna.Framework.Audio.SoundEffect> soundEffectList, Texture2D commonTextureSheet, Texture2D worldTextureSheet, Dictionary<string, Rectangle> textureLookup, Dictionary<string, Property> objectProperties, KryptonEngine krypton, Texture2D mLightTexture, Texture2D rotObjectTexture, Random random) {
 
 			// Get start position
 			startPosition = ConvertUnits.ToSimUnits(new Vector2(spawn.X + spawn.Width / 2, spawn.Y + spawn.Height / 2));
 
 			this.commonTextureSheet = commonTextureSheet;
 			this.worldTextureSheet = worldTextureSheet;
-			this.texture1 = texture1;
+			this.rotObjectTexture = rotObjectTexture;
 			this.textureLookup = textureLookup;
 			this.objectTypeString = objectTypeString;
 			this.krypton = krypton;
@@ -456,7 +456,7 @@ namespace Afterdeath {
                     textureLookup.TryGetValue("stone", out sourceTexture1);
 
 					for (int i = 0; i < spawnCount; i++) {
-						rotObject = new RotationObject(world, new Vector2(spawn.X + spawn.Width / 2, spawn.Y + spawn.Height / 2), data, cameraBoundMin, cameraBoundMax, soundEffectList, texture1, objectProperties, reflect, random);
+						rotObject = new RotationObject(world, new Vector2(spawn.X + spawn.Width / 2, spawn.Y + spawn.Height / 2), data, cameraBoundMin, cameraBoundMax, soundEffectList, rotObjectTexture, objectProperties, reflect, random);
 						rotObject.Enabled = false;
 						rotList.Add(rotObject);
 
