@@ -629,10 +629,10 @@ namespace Afterdeath
                         CharActivity = Activity.Walk;
                     }
                     drawLeft = false;
-                    // Walk speed is walkSpeed times the stick plus 0.2, clamped below by the base
-                    // class's jumpMaxTime and above by 1; a full stick gives 1.2, clamped to 1,
+                    // Walk speed is walkSpeed times the stick plus 0.2, clamped below by 0.3
+                    // and above by 1; a full stick gives 1.2, clamped to 1,
                     // for a speed of 25.
-                    setMotorSpeed(walkSpeed * MathHelper.Clamp(input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X + glidePressMaxTime, CompositeCharacter.jumpMaxTime, 1));
+                    setMotorSpeed(walkSpeed * MathHelper.Clamp(input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X + 0.2f, 0.3f, 1));
                 }
             }
             else if (input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X < 0 && !onLeftWall)
@@ -668,7 +668,7 @@ namespace Afterdeath
                     // Left walk uses the stick minus 0.2 clamped to the range -1 to -0.3: stick
                     // -0.5 gives 25 * -0.7 = -17.5, stick -1 gives -25, and a light push of -0.05
                     // still gives the minimum of -7.5.
-                    setMotorSpeed(walkSpeed * MathHelper.Clamp(input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X - glidePressMaxTime, -1, -0.3f));
+                    setMotorSpeed(walkSpeed * MathHelper.Clamp(input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X - 0.2f, -1, -0.3f));
                 }
             }
             else
