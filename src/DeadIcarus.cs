@@ -777,12 +777,12 @@ namespace Afterdeath
                                     stateTime = 0.1f;
                             }
 
-                            if (stateTime < glidePressMaxTime)
+                            if (stateTime < 0.2f)
                             {
                                 if (currentTexture != 16)
                                     currentTexture = 17;
                                 else if (currentTexture == 16)
-                                    stateTime = glidePressMaxTime;
+                                    stateTime = 0.2f;
                             }
                             else if (stateTime < 0.25f)
                                 currentTexture = 16;
@@ -1064,11 +1064,11 @@ namespace Afterdeath
                         // vertical speed: rising alternates 2 and 3, under 4 shows 16, under 24
                         // shows 17, and faster falls alternate 14 and 15.
                         fallTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
-                        if (fallTime < glidePressMaxTime / 2)
+                        if (fallTime < 0.1f)
                         {
                             currentTexture = 17;
                         }
-                        else if (fallTime < glidePressMaxTime)
+                        else if (fallTime < 0.2f)
                         {
                             currentTexture = 16;
                         }
