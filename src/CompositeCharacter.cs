@@ -403,24 +403,24 @@ namespace Afterdeath
                 Global.playerProgress.totalJumps += 1;
                 calculateHorSpeedLimit();
                 jumpTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
-                Vector2 pos;
-                Vector2 vel;
+                Vector2 leftStick;
+                Vector2 rightStick;
                 if (input.IsGamepadConnected(ControllingPlayer))
                 {
-                    pos = input.getLeftStick(ControllingPlayer);
-                    vel = input.getRightStick(ControllingPlayer);
+                    leftStick = input.getLeftStick(ControllingPlayer);
+                    rightStick = input.getRightStick(ControllingPlayer);
                     if (onLeftWall || onRightWall)
-                        pos = Vector2.UnitX * pos.X + Vector2.UnitY;
-                    System.Diagnostics.Trace.WriteLine(pos.ToString());
-                    if (Math.Abs(vel.X) + Math.Abs(vel.Y) > 0.5f)
+                        leftStick = Vector2.UnitX * leftStick.X + Vector2.UnitY;
+                    System.Diagnostics.Trace.WriteLine(leftStick.ToString());
+                    if (Math.Abs(rightStick.X) + Math.Abs(rightStick.Y) > 0.5f)
                     {
-                        jumpImpulse.Y = Math.Abs(vel.X) * 75 - vel.Y * 75 - 500;
-                        jumpImpulse.X = vel.X * (75 - 50 * Math.Abs(vel.Y));
+                        jumpImpulse.Y = Math.Abs(rightStick.X) * 75 - rightStick.Y * 75 - 500;
+                        jumpImpulse.X = rightStick.X * (75 - 50 * Math.Abs(rightStick.Y));
                     }
                     else
                     {
-                        jumpImpulse.Y = Math.Abs(pos.X) * jumpUpScale.X - pos.Y * jumpUpScale.Y - jumpBaseImpulse.Y;
-                        jumpImpulse.X = pos.X * (jumpSideScale.X - jumpSideScale.Y * Math.Abs(pos.Y));
+                        jumpImpulse.Y = Math.Abs(leftStick.X) * jumpUpScale.X - leftStick.Y * jumpUpScale.Y - jumpBaseImpulse.Y;
+                        jumpImpulse.X = leftStick.X * (jumpSideScale.X - jumpSideScale.Y * Math.Abs(leftStick.Y));
                     }
                 }
                 else
@@ -450,49 +450,49 @@ namespace Afterdeath
                 System.Diagnostics.Trace.WriteLine("ActivityWallJumping:    " + activity.ToString());
                 if (input.IsGamepadConnected(ControllingPlayer))
                 {
-                    Vector2 pos = input.getLeftStick(ControllingPlayer);
-                    Vector2 vel = input.getRightStick(ControllingPlayer);
-                    System.Diagnostics.Trace.WriteLine(pos.ToString());
-                    if (Math.Abs(vel.X) + Math.Abs(vel.Y) > 0.5f)
+                    Vector2 leftStick = input.getLeftStick(ControllingPlayer);
+                    Vector2 rightStick = input.getRightStick(ControllingPlayer);
+                    System.Diagnostics.Trace.WriteLine(leftStick.ToString());
+                    if (Math.Abs(rightStick.X) + Math.Abs(rightStick.Y) > 0.5f)
                     {
-                        jumpImpulse.Y = -600f - vel.Y * 150;
+                        jumpImpulse.Y = -600f - rightStick.Y * 150;
                         if (onRightWall)
-                            jumpImpulse.X = -350f - Math.Abs(vel.X) * 150;
+                            jumpImpulse.X = -350f - Math.Abs(rightStick.X) * 150;
                         else if (onLeftWall)
-                            jumpImpulse.X = 350f + Math.Abs(vel.X) * 150;
+                            jumpImpulse.X = 350f + Math.Abs(rightStick.X) * 150;
                         else
                         {
-                            if (vel.X < 0)
-                                jumpImpulse.X = -350 + (vel.X * 150);
-                            if (vel.X > 0)
-                                jumpImpulse.X = 350 + (vel.X * 150);
+                            if (rightStick.X < 0)
+                                jumpImpulse.X = -350 + (rightStick.X * 150);
+                            if (rightStick.X > 0)
+                                jumpImpulse.X = 350 + (rightStick.X * 150);
                         }
                     }
                     else
                     {
-                        jumpImpulse.Y = -wallJumpImpulse.Y - pos.Y * wallJumpUpScale.Y;
+                        jumpImpulse.Y = -wallJumpImpulse.Y - leftStick.Y * wallJumpUpScale.Y;
                         if (onRightWall)
                         {
-                            if (pos.X < 0)
-                                jumpImpulse.X = -wallJumpImpulse.X + pos.X * wallJumpSideScale.X;
+                            if (leftStick.X < 0)
+                                jumpImpulse.X = -wallJumpImpulse.X + leftStick.X * wallJumpSideScale.X;
                             else
-                                jumpImpulse.X = -wallJumpImpulse.X + pos.X * wallJumpSideScale.X/2;
+                                jumpImpulse.X = -wallJumpImpulse.X + leftStick.X * wallJumpSideScale.X/2;
                         }
 
                         else if (onLeftWall)
                         {
-                            if (pos.X > 0)
-                                jumpImpulse.X = wallJumpImpulse.X + pos.X * wallJumpSideScale.X;
+                            if (leftStick.X > 0)
+                                jumpImpulse.X = wallJumpImpulse.X + leftStick.X * wallJumpSideScale.X;
                             else
-                                jumpImpulse.X = wallJumpImpulse.X + pos.X * wallJumpSideScale.X /2;
+                                jumpImpulse.X = wallJumpImpulse.X + leftStick.X * wallJumpSideScale.X /2;
                         }
 
                         else
                         {
-                            if (pos.X < 0)
-                                jumpImpulse.X = -wallJumpImpulse.X - Math.Abs(pos.X) * wallJumpSideScale.X;
-                            else if (pos.X > 0)
-                                jumpImpulse.X = wallJumpImpulse.X + Math.Abs(pos.X) * wallJumpSideScale.X;
+                            if (leftStick.X < 0)
+                                jumpImpulse.X = -wallJumpImpulse.X - Math.Abs(leftStick.X) * wallJumpSideScale.X;
+                            else if (leftStick.X > 0)
+                                jumpImpulse.X = wallJumpImpulse.X + Math.Abs(leftStick.X) * wallJumpSideScale.X;
                         }
                     }
                 }
