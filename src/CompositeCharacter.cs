@@ -899,17 +899,17 @@ namespace Afterdeath
                         respawnTime = 0;
                     }
 
-                    if (stateTime < sensorLength * 0.03)
+                    if (stateTime < 0.12)
                     {
                         deathAnimation = 19;
                         stateTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
                     }
-                    else if (stateTime < sensorLength * 0.06)
+                    else if (stateTime < 0.24)
                     {
                         deathAnimation = 19;
                         stateTime += (float)gameTime.ElapsedGameTime.TotalSeconds; ;
                     }
-                    else if (stateTime < sensorLength * 0.09)
+                    else if (stateTime < 0.36)
                     {
                         deathAnimation = 20;
                         stateTime += (float)gameTime.ElapsedGameTime.TotalSeconds; ;
