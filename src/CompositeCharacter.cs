@@ -779,7 +779,7 @@ namespace Afterdeath
                     else
                     {
                         animTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
-                        if (animTime > frameTime * idleMaxTime)
+                        if (animTime > frameTime * 1.5f)
                         {
                             animTime = 0;
                             activeTexture++;
