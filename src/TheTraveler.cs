@@ -343,7 +343,7 @@ namespace Afterdeath
                             CharActivity = Activity.Walk;
                         }
                         drawLeft = false;
-                        setMotorSpeed(walkSpeed * MathHelper.Clamp(input.getLeftStick(ControllingPlayer).X + sepMaxTime, CompositeCharacter.jumpMaxTime, 1f));
+                        setMotorSpeed(walkSpeed * MathHelper.Clamp(input.getLeftStick(ControllingPlayer).X + 0.2f, 0.3f, 1f));
                     }
                 }
             }
@@ -379,7 +379,7 @@ namespace Afterdeath
                             CharActivity = Activity.Walk;
                         }
                         drawLeft = true;
-                        setMotorSpeed(walkSpeed * MathHelper.Clamp(input.getLeftStick(ControllingPlayer).X - sepMaxTime, -1, -0.3f));
+                        setMotorSpeed(walkSpeed * MathHelper.Clamp(input.getLeftStick(ControllingPlayer).X - 0.2f, -1, -0.3f));
                     }
                 }
             }
