@@ -259,7 +259,7 @@ namespace Afterdeath
                         }
                         if (direction.Y > 0)
                         {
-                            jumpRot = -MathHelper.Clamp(MathHelper.PiOver2 - (float)Math.Atan(direction.Y / Math.Abs(direction.X)), CompositeCharacter.jumpMaxTime, MathHelper.PiOver2);
+                            jumpRot = -MathHelper.Clamp(MathHelper.PiOver2 - (float)Math.Atan(direction.Y / Math.Abs(direction.X)), 0.3f, MathHelper.PiOver2);
                         }
                         else
                         {
@@ -278,7 +278,7 @@ namespace Afterdeath
                         }
                         if (direction.Y > 0)
                         {
-                            jumpRot = MathHelper.Clamp(MathHelper.PiOver2 - (float)Math.Atan(direction.Y / Math.Abs(direction.X)), CompositeCharacter.jumpMaxTime, MathHelper.PiOver2);
+                            jumpRot = MathHelper.Clamp(MathHelper.PiOver2 - (float)Math.Atan(direction.Y / Math.Abs(direction.X)), 0.3f, MathHelper.PiOver2);
                         }
                         else
                         {
@@ -788,7 +788,7 @@ namespace Afterdeath
             {
                 spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X), (int)ConvertUnits.ToDisplayUnits(body.Position.Y) + 12, 32, 32), sourceTextureList[14], Color.White, 0, Vector2.UnitX * sourceTextureList[14].Width / 2 + Vector2.UnitY * sourceTextureList[14].Height / 2, SpriteEffects.None, 0);
             }
-            else if (levelTime % 2 < CompositeCharacter.jumpMaxTime)
+            else if (levelTime % 2 < 0.3f)
             {
                 spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X), (int)ConvertUnits.ToDisplayUnits(body.Position.Y) + 12, 32, 32), sourceTextureList[15], Color.White, 0, Vector2.UnitX * sourceTextureList[15].Width / 2 + Vector2.UnitY * sourceTextureList[15].Height / 2, SpriteEffects.None, 0);
             }
@@ -816,7 +816,7 @@ namespace Afterdeath
                 if (onLeftWall)
                 {
                     //jumps
-                    if (levelTime % 0.9f > CompositeCharacter.jumpMaxTime && levelTime % 0.6f < 0.45f)
+                    if (levelTime % 0.9f > 0.3f && levelTime % 0.6f < 0.45f)
                     {
                         spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X) - 16, (int)ConvertUnits.ToDisplayUnits(body.Position.Y) + 8, 32, 32), sourceTextureList[14], Color.White, -MathHelper.PiOver2, Vector2.UnitX * sourceTextureList[14].Width / 2 + Vector2.UnitY * sourceTextureList[14].Height / 2, SpriteEffects.None, 0);
                     }
@@ -830,7 +830,7 @@ namespace Afterdeath
                         {
                             spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X) - 16, (int)ConvertUnits.ToDisplayUnits(body.Position.Y) - 32, 32, 32), sourceTextureList[14], Color.White, -MathHelper.PiOver2, Vector2.UnitX * sourceTextureList[14].Width / 2 + Vector2.UnitY * sourceTextureList[14].Height / 2, SpriteEffects.None, 0);
                         }
-                        else if (levelTime % 0.9f < CompositeCharacter.jumpMaxTime)
+                        else if (levelTime % 0.9f < 0.3f)
                         {
                             spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X) - 16, (int)ConvertUnits.ToDisplayUnits(body.Position.Y) - 32, 32, 32), sourceTextureList[15], Color.White, -MathHelper.PiOver2, Vector2.UnitX * sourceTextureList[15].Width / 2 + Vector2.UnitY * sourceTextureList[15].Height / 2, SpriteEffects.None, 0);
                         }
@@ -841,7 +841,7 @@ namespace Afterdeath
                         {
                             spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X) - 6, (int)ConvertUnits.ToDisplayUnits(body.Position.Y) + 12, 32, 32), sourceTextureList[16], Color.White, -MathHelper.PiOver2, Vector2.UnitX * sourceTextureList[16].Width / 2 + Vector2.UnitY * sourceTextureList[16].Height / 2, SpriteEffects.None, 0);//xempty ball
                         }
-                        else if (levelTime % 0.6f < CompositeCharacter.jumpMaxTime)
+                        else if (levelTime % 0.6f < 0.3f)
                         {
                             spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X) - 6, (int)ConvertUnits.ToDisplayUnits(body.Position.Y) + 12, 32, 32), sourceTextureList[17], Color.White, -MathHelper.PiOver2, Vector2.UnitX * sourceTextureList[17].Width / 2 + Vector2.UnitY * sourceTextureList[17].Height / 2, SpriteEffects.None, 0);
                         }
@@ -855,7 +855,7 @@ namespace Afterdeath
                 if (onRightWall)
                 {
                     //jumps
-                    if (levelTime % 0.9f > CompositeCharacter.jumpMaxTime && levelTime % 0.6f < 0.45f)
+                    if (levelTime % 0.9f > 0.3f && levelTime % 0.6f < 0.45f)
                     {
                         spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X) + 16, (int)ConvertUnits.ToDisplayUnits(body.Position.Y) + 8, 32, 32), sourceTextureList[14], Color.White, MathHelper.PiOver2, Vector2.UnitX * sourceTextureList[14].Width / 2 + Vector2.UnitY * sourceTextureList[14].Height / 2, SpriteEffects.FlipHorizontally, 0);
                     }
@@ -869,7 +869,7 @@ namespace Afterdeath
                         {
                             spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X) + 16, (int)ConvertUnits.ToDisplayUnits(body.Position.Y) - 32, 32, 32), sourceTextureList[14], Color.White, MathHelper.PiOver2, Vector2.UnitX * sourceTextureList[14].Width / 2 + Vector2.UnitY * sourceTextureList[14].Height / 2, SpriteEffects.FlipHorizontally, 0);
                         }
-                        else if (levelTime % 0.9f < CompositeCharacter.jumpMaxTime)
+                        else if (levelTime % 0.9f < 0.3f)
                         {
                             spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X) + 16, (int)ConvertUnits.ToDisplayUnits(body.Position.Y) - 32, 32, 32), sourceTextureList[15], Color.White, MathHelper.PiOver2, Vector2.UnitX * sourceTextureList[15].Width / 2 + Vector2.UnitY * sourceTextureList[15].Height / 2, SpriteEffects.FlipHorizontally, 0);
                         }
@@ -880,7 +880,7 @@ namespace Afterdeath
                         {
                             spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X) + 6, (int)ConvertUnits.ToDisplayUnits(body.Position.Y) + 12, 32, 32), sourceTextureList[16], Color.White, MathHelper.PiOver2, Vector2.UnitX * sourceTextureList[16].Width / 2 + Vector2.UnitY * sourceTextureList[16].Height / 2, SpriteEffects.FlipHorizontally, 0);//xempty ball
                         }
-                        else if (levelTime % 0.6f < CompositeCharacter.jumpMaxTime)
+                        else if (levelTime % 0.6f < 0.3f)
                         {
                             spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X) + 6, (int)ConvertUnits.ToDisplayUnits(body.Position.Y) + 12, 32, 32), sourceTextureList[17], Color.White, MathHelper.PiOver2, Vector2.UnitX * sourceTextureList[17].Width / 2 + Vector2.UnitY * sourceTextureList[17].Height / 2, SpriteEffects.FlipHorizontally, 0);
                         }
