@@ -201,16 +201,16 @@ namespace Afterdeath
                         jumpRot = 0;
                     }
 
-                    Vector2 direction2 = input.getRightStick(ControllingPlayer);
+                    Vector2 rightStick = input.getRightStick(ControllingPlayer);
                     if (onLeftWall || onRightWall)
                     {
                         direction = Vector2.UnitX * direction.X + Vector2.UnitY ;
                     }
                     Trace.WriteLine(direction.ToString());
-                    if (Math.Abs(direction2.X) + Math.Abs(direction2.Y) > 0.5f)
+                    if (Math.Abs(rightStick.X) + Math.Abs(rightStick.Y) > 0.5f)
                     {
-                        jumpImpulse.Y = Math.Abs(direction2.X) * jumpConstantY.X - direction2.Y * jumpConstantY.Y - jumpConstant.Y;
-                        jumpImpulse.X = direction2.X * (jumpConstantX.X - jumpConstantX.Y * Math.Abs(direction2.Y));
+                        jumpImpulse.Y = Math.Abs(rightStick.X) * jumpConstantY.X - rightStick.Y * jumpConstantY.Y - jumpConstant.Y;
+                        jumpImpulse.X = rightStick.X * (jumpConstantX.X - jumpConstantX.Y * Math.Abs(rightStick.Y));
                     }
                     else
                     {
