@@ -307,7 +307,7 @@ namespace Afterdeath
                             CharActivity = Activity.Walk;
                         }
                         drawLeft = false;
-                        setMotorSpeed(walkSpeed * MathHelper.Clamp(input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X + 0.2f, CompositeCharacter.jumpMaxTime, 1f));
+                        setMotorSpeed(walkSpeed * MathHelper.Clamp(input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X + 0.2f, 0.3f, 1f));
                     }
                 }
             }
@@ -709,14 +709,14 @@ namespace Afterdeath
                                 }
                                 if (input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X <= 0 && LinearVelocity.X < 0)
                                 {
-                                    if (body.Rotation < MathHelper.Clamp(-LinearVelocity.X / 40f, -1, 1) * CompositeCharacter.jumpMaxTime)
+                                    if (body.Rotation < MathHelper.Clamp(-LinearVelocity.X / 40f, -1, 1) * 0.3f)
                                     {
                                         body.Rotation += 0.01f;
                                     }
                                 }
                                 else if (input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X >= 0 && LinearVelocity.X > 0)
                                 {
-                                    if (body.Rotation > MathHelper.Clamp(-LinearVelocity.X / 40f, -1, 1) * CompositeCharacter.jumpMaxTime)
+                                    if (body.Rotation > MathHelper.Clamp(-LinearVelocity.X / 40f, -1, 1) * 0.3f)
                                     {
                                         body.Rotation -= 0.01f;
                                     }
