@@ -365,7 +365,7 @@ namespace Afterdeath
 
         public override void Update(InputState input, GameTime gameTime, ExtendedPlayerIndex? ControllingPlayer)
         {
-            pingContacts(world, wheelRadius + ConvertUnits.ToSimUnits(4));
+            pingContacts(world, wheelRadius + ConvertUnits.ToSimUnits(sensorLength));
             
             if (undeath)
             {
