@@ -404,7 +404,7 @@ namespace Afterdeath
             }
 
             //turn off motor at the adacency of the platform's end
-            if (!OnGround && MotorEnabled && SepTime > 0.1f)
+            if (!OnGround && MotorEnabled && SepTime > sepMaxTime)
             {
                 Trace.WriteLine("motor disabled: downSensor Separation");
                 setMotorSpeed(0);
@@ -423,7 +423,7 @@ namespace Afterdeath
                 //// Case: None
                 case Activity.None:
                     {
-                        if (!OnGround && SepTime > 0.1f)
+                        if (!OnGround && SepTime > sepMaxTime)
                         {
                             if (OnWall)
                             {
@@ -486,7 +486,7 @@ namespace Afterdeath
                     // Case: Walk
                 case Activity.Walk:
                     {
-                        if (!OnGround && SepTime > 0.1f)
+                        if (!OnGround && SepTime > sepMaxTime)
                         {
                             if (OnWall)
                             {
@@ -525,7 +525,7 @@ namespace Afterdeath
                     // Case: Run
                 case Activity.Run:
                     {
-                        if (!OnGround && SepTime > 0.1f)
+                        if (!OnGround && SepTime > sepMaxTime)
                         {
                             if (OnWall)
                             {
@@ -640,7 +640,7 @@ namespace Afterdeath
 
                             HandleAir(input, gameTime, ControllingPlayer);
                         }
-                        else if (SepTime > 0.1f && !OnGround)
+                        else if (SepTime > sepMaxTime && !OnGround)
                         {
                             calculateHorSpeedLimit();
                             CharActivity = Activity.Fall;
