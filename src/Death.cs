@@ -59,7 +59,7 @@ namespace Afterdeath {
             this.textureSheet = textureSheet;
             this.deathTextures = deathTextures;
             this.textureLookup = textureLookup;
-            frameTime = (float)0.09f;
+            frameTime = 0.09f;
             currentTexture = 0;
 
             deathSound = deathSoundEffects[0].CreateInstance();
