@@ -306,7 +306,7 @@ namespace Afterdeath {
         // Update character animation and status
         public override void Update(InputState input, GameTime gameTime, ExtendedPlayerIndex? ControllingPlayer) {
 
-            pingContacts(world, wheelRadius + (float)ConvertUnits.ToSimUnits(4));
+            pingContacts(world, wheelRadius + ConvertUnits.ToSimUnits(sensorLength));
 
             // play the respawn animation after resetting
             if (undeath) {
