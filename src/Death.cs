@@ -338,7 +338,7 @@ namespace Afterdeath {
                 disableBrake();
             }
             if (!OnGround) {
-                if (MotorEnabled && SepTime > .1f) {
+                if (MotorEnabled && SepTime > sepMaxTime) {
                     Trace.WriteLine("motor disabled: downSensor Separation");
 
                     setMotorSpeed(0f);
@@ -356,7 +356,7 @@ namespace Afterdeath {
 
             switch (CharActivity) {
                 case Activity.None:
-                    if (!OnGround && SepTime > .1f) {
+                    if (!OnGround && SepTime > sepMaxTime) {
                         if (OnWall) {
                             CharActivity = Activity.Slide;
                             slideTime = 0f;
@@ -384,7 +384,7 @@ namespace Afterdeath {
                     HandleJumping(input, gameTime, ControllingPlayer);
                     break;
                 case Activity.Walk:
-                    if (!OnGround && SepTime > .1f) {
+                    if (!OnGround && SepTime > sepMaxTime) {
                         if (OnWall) {
                             CharActivity = Activity.Slide;
                             slideTime = 0f;
@@ -415,7 +415,7 @@ namespace Afterdeath {
                     }
                     break;
                 case Activity.Run:
-                    if (!OnGround && SepTime > .1f) {
+                    if (!OnGround && SepTime > sepMaxTime) {
                         if (OnWall) {
                             CharActivity = Activity.Slide;
                             slideTime = 0f;
@@ -457,7 +457,7 @@ namespace Afterdeath {
                             body.ApplyForce(jumpForce, body.Position);
                             HandleAir(input, gameTime, ControllingPlayer);
                         } else {
-                            if (SepTime > .1f && !OnGround) {
+                            if (SepTime > sepMaxTime && !OnGround) {
                                 calculateHorSpeedLimit();
                                 CharActivity = Activity.Fall;
                                 fallTime = 0f;
