@@ -260,8 +260,7 @@ namespace Afterdeath {
                             CharActivity = Activity.Walk;
                         }
                         drawLeft = false;
-                        var tmp = input.getLeftStick(ControllingPlayer).X + .2f;
-                        setMotorSpeed(walkSpeed * MathHelper.Clamp(tmp, .3f, 1));
+                        setMotorSpeed(walkSpeed * MathHelper.Clamp(input.getLeftStick(ControllingPlayer).X + .2f, .3f, 1));
                     }
                 }
             } else if (input.IsInputLeft(ControllingPlayer)) {
@@ -289,8 +288,7 @@ namespace Afterdeath {
                             CharActivity = Activity.Walk;
                         }
                         drawLeft = true;
-                        var tmp = input.getLeftStick(ControllingPlayer).X - .2f;
-                        setMotorSpeed(walkSpeed * MathHelper.Clamp(tmp, -1, -.3f));
+                        setMotorSpeed(walkSpeed * MathHelper.Clamp(input.getLeftStick(ControllingPlayer).X - .2f, -1, -.3f));
                     }
                 }
             } else {
