@@ -374,7 +374,7 @@ namespace Afterdeath
 
         public void Update(InputState input ,GameTime gameTime,ExtendedPlayerIndex? ControllingPlayer)
         {
-            pingContacts(world,radius+ConvertUnits.ToSimUnits((float)sensorLength));
+            pingContacts(world,radius+ConvertUnits.ToSimUnits(sensorLength));
             if (respawnTime < respawnMaxTime)
             {
                 respawnTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
