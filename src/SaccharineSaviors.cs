@@ -358,7 +358,7 @@ namespace Afterdeath
                     motor.MotorSpeed = 0f;
                     if (onGround)
                     {
-                        if (this.activity != Activity.Idle && this.activity != 0)
+                        if (this.activity != Activity.Idle && this.activity != Activity.None)
                         {
                             this.activity = Activity.None;
                             System.Diagnostics.Trace.WriteLine("Activity" + "r" + ":    " + activity.ToString());
