@@ -361,7 +361,7 @@ namespace Afterdeath
                         if (this.activity != Activity.Idle && this.activity != Activity.None)
                         {
                             this.activity = Activity.None;
-                            System.Diagnostics.Trace.WriteLine("Activity" + "r" + ":    " + activity.ToString());
+                            System.Diagnostics.Trace.WriteLine("Activityr:    " + activity.ToString());
                         }
                     }
                 }
@@ -421,13 +421,13 @@ namespace Afterdeath
                                 if (onWall)
                                 {
                                     this.activity = Activity.Slide;
-                                    System.Diagnostics.Trace.WriteLine("Activity" + "r" + ":    " + activity.ToString());
+                                    System.Diagnostics.Trace.WriteLine("Activityr:    " + activity.ToString());
                                 }
                                 else
                                 {
                                     calculateHorSpeedLimit();
                                     this.activity = Activity.Fall;
-                                    System.Diagnostics.Trace.WriteLine("Activity" + "f" + ":    " + activity.ToString());
+                                    System.Diagnostics.Trace.WriteLine("Activityf:    " + activity.ToString());
                                 }
                             }
                             else 
@@ -442,7 +442,7 @@ namespace Afterdeath
                             if (onWall && !onGround)
                             {
                                 this.activity = Activity.Slide;
-                                System.Diagnostics.Trace.WriteLine("Activity" + "j" + ":    " + activity.ToString());
+                                System.Diagnostics.Trace.WriteLine("Activityj:    " + activity.ToString());
                             }
                             else if (input.IsInputJump(ControllingPlayer) && JumpTime <= jumpMaxTime)
                             {
@@ -454,12 +454,12 @@ namespace Afterdeath
                             {
                                 calculateHorSpeedLimit();
                                 activity = Activity.Fall;
-                                System.Diagnostics.Trace.WriteLine("Activity" + "j" + ":    " + activity.ToString());
+                                System.Diagnostics.Trace.WriteLine("Activityj:    " + activity.ToString());
                             }
                             else if(sepTime==0f && onGround)
                             {
                                 activity = Activity.None;
-                                System.Diagnostics.Trace.WriteLine("Activity" + "j" + ":    " + activity.ToString());
+                                System.Diagnostics.Trace.WriteLine("Activityj:    " + activity.ToString());
                             }
                             break;
                         }
@@ -472,14 +472,14 @@ namespace Afterdeath
                                     activity = Activity.Run;
                                 else
                                     this.activity = Activity.None;
-                                System.Diagnostics.Trace.WriteLine("Activity" + "f" + ":    " + activity.ToString());
+                                System.Diagnostics.Trace.WriteLine("Activityf:    " + activity.ToString());
                             }
                             else 
                             {
                                 if (onWall)
                                 {
                                     this.activity = Activity.Slide;
-                                    System.Diagnostics.Trace.WriteLine("Activity" + "f" + ":    " + activity.ToString());
+                                    System.Diagnostics.Trace.WriteLine("Activityf:    " + activity.ToString());
                                 }
                                 else
                                 {
@@ -496,7 +496,7 @@ namespace Afterdeath
                                     activity = Activity.Run;
                                 else
                                     this.activity = Activity.None;
-                                System.Diagnostics.Trace.WriteLine("Activity" + "s" + ":    " + activity.ToString());
+                                System.Diagnostics.Trace.WriteLine("Activitys:    " + activity.ToString());
                             }
                             else
                             {
@@ -504,7 +504,7 @@ namespace Afterdeath
                                 {
                                     calculateHorSpeedLimit();
                                     this.activity = Activity.Fall;
-                                    System.Diagnostics.Trace.WriteLine("Activity" + "s" + ":    " + activity.ToString());
+                                    System.Diagnostics.Trace.WriteLine("Activitys:    " + activity.ToString());
                                 }
                                 else
                                 {
