@@ -542,7 +542,7 @@ namespace Afterdeath
                 spriteBatch.Draw(eyeTexture2, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X), (int)ConvertUnits.ToDisplayUnits(body.Position.Y), 32, 32),
                     null, Color.White,
                     body.Rotation,
-                    Vector2.One * walkSpeed+ Vector2.UnitY*2f,
+                    Vector2.One * 16f+ Vector2.UnitY*2f,
                     SpriteEffects.None, 0);
             }
             else
@@ -550,7 +550,7 @@ namespace Afterdeath
                 spriteBatch.Draw(eyeTexture, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X), (int)ConvertUnits.ToDisplayUnits(body.Position.Y), 32, 32),
                     null, Color.White,
                     body.Rotation,
-                    Vector2.One * walkSpeed,
+                    Vector2.One * 16f,
                     SpriteEffects.None, 0);
             }
         }
