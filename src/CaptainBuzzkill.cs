@@ -307,7 +307,7 @@ namespace Afterdeath
                             CharActivity = Activity.Walk;
                         }
                         drawLeft = false;
-                        setMotorSpeed(walkSpeed * MathHelper.Clamp(input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X + 0.2f, CompositeCharacter.jumpMaxTime, 1f));
+                        setMotorSpeed(walkSpeed * MathHelper.Clamp(input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X + 0.2f, 0.3f, 1f));
                     }
                 }
             }
@@ -365,7 +365,7 @@ namespace Afterdeath
 
         public override void Update(InputState input, GameTime gameTime, ExtendedPlayerIndex? ControllingPlayer)
         {
-            pingContacts(world, wheelRadius + ConvertUnits.ToSimUnits(4));
+            pingContacts(world, wheelRadius + ConvertUnits.ToSimUnits(sensorLength));
             
             if (undeath)
             {
@@ -404,7 +404,7 @@ namespace Afterdeath
             }
 
             //turn off motor at the adacency of the platform's end
-            if (!OnGround && MotorEnabled && SepTime > 0.1f)
+            if (!OnGround && MotorEnabled && SepTime > sepMaxTime)
             {
                 Trace.WriteLine("motor disabled: downSensor Separation");
                 setMotorSpeed(0);
@@ -423,7 +423,7 @@ namespace Afterdeath
                 //// Case: None
                 case Activity.None:
                     {
-                        if (!OnGround && SepTime > 0.1f)
+                        if (!OnGround && SepTime > sepMaxTime)
                         {
                             if (OnWall)
                             {
@@ -486,7 +486,7 @@ namespace Afterdeath
                     // Case: Walk
                 case Activity.Walk:
                     {
-                        if (!OnGround && SepTime > 0.1f)
+                        if (!OnGround && SepTime > sepMaxTime)
                         {
                             if (OnWall)
                             {
@@ -525,7 +525,7 @@ namespace Afterdeath
                     // Case: Run
                 case Activity.Run:
                     {
-                        if (!OnGround && SepTime > 0.1f)
+                        if (!OnGround && SepTime > sepMaxTime)
                         {
                             if (OnWall)
                             {
@@ -640,7 +640,7 @@ namespace Afterdeath
 
                             HandleAir(input, gameTime, ControllingPlayer);
                         }
-                        else if (SepTime > 0.1f && !OnGround)
+                        else if (SepTime > sepMaxTime && !OnGround)
                         {
                             calculateHorSpeedLimit();
                             CharActivity = Activity.Fall;
@@ -709,14 +709,14 @@ namespace Afterdeath
                                 }
                                 if (input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X <= 0 && LinearVelocity.X < 0)
                                 {
-                                    if (body.Rotation < MathHelper.Clamp(-LinearVelocity.X / 40f, -1, 1) * CompositeCharacter.jumpMaxTime)
+                                    if (body.Rotation < MathHelper.Clamp(-LinearVelocity.X / 40f, -1, 1) * 0.3f)
                                     {
                                         body.Rotation += 0.01f;
                                     }
                                 }
                                 else if (input.CurrentGamePadStates[(int)ControllingPlayer].ThumbSticks.Left.X >= 0 && LinearVelocity.X > 0)
                                 {
-                                    if (body.Rotation > MathHelper.Clamp(-LinearVelocity.X / 40f, -1, 1) * CompositeCharacter.jumpMaxTime)
+                                    if (body.Rotation > MathHelper.Clamp(-LinearVelocity.X / 40f, -1, 1) * 0.3f)
                                     {
                                         body.Rotation -= 0.01f;
                                     }

@@ -59,7 +59,7 @@ namespace Afterdeath {
             this.textureSheet = textureSheet;
             this.deathTextures = deathTextures;
             this.textureLookup = textureLookup;
-            frameTime = (float)0.09f;
+            frameTime = 0.09f;
             currentTexture = 0;
 
             deathSound = deathSoundEffects[0].CreateInstance();
@@ -260,8 +260,7 @@ namespace Afterdeath {
                             CharActivity = Activity.Walk;
                         }
                         drawLeft = false;
-                        var tmp = input.getLeftStick(ControllingPlayer).X + .2f;
-                        setMotorSpeed(walkSpeed * MathHelper.Clamp(tmp, .3f, 1));
+                        setMotorSpeed(walkSpeed * MathHelper.Clamp(input.getLeftStick(ControllingPlayer).X + .2f, .3f, 1));
                     }
                 }
             } else if (input.IsInputLeft(ControllingPlayer)) {
@@ -289,8 +288,7 @@ namespace Afterdeath {
                             CharActivity = Activity.Walk;
                         }
                         drawLeft = true;
-                        var tmp = input.getLeftStick(ControllingPlayer).X - .2f;
-                        setMotorSpeed(walkSpeed * MathHelper.Clamp(tmp, -1, -.3f));
+                        setMotorSpeed(walkSpeed * MathHelper.Clamp(input.getLeftStick(ControllingPlayer).X - .2f, -1, -.3f));
                     }
                 }
             } else {
@@ -306,7 +304,7 @@ namespace Afterdeath {
         // Update character animation and status
         public override void Update(InputState input, GameTime gameTime, ExtendedPlayerIndex? ControllingPlayer) {
 
-            pingContacts(world, wheelRadius + (float)ConvertUnits.ToSimUnits(4));
+            pingContacts(world, wheelRadius + ConvertUnits.ToSimUnits(sensorLength));
 
             // play the respawn animation after resetting
             if (undeath) {
@@ -338,7 +336,7 @@ namespace Afterdeath {
                 disableBrake();
             }
             if (!OnGround) {
-                if (MotorEnabled && SepTime > .1f) {
+                if (MotorEnabled && SepTime > sepMaxTime) {
                     Trace.WriteLine("motor disabled: downSensor Separation");
 
                     setMotorSpeed(0f);
@@ -356,7 +354,7 @@ namespace Afterdeath {
 
             switch (CharActivity) {
                 case Activity.None:
-                    if (!OnGround && SepTime > .1f) {
+                    if (!OnGround && SepTime > sepMaxTime) {
                         if (OnWall) {
                             CharActivity = Activity.Slide;
                             slideTime = 0f;
@@ -384,7 +382,7 @@ namespace Afterdeath {
                     HandleJumping(input, gameTime, ControllingPlayer);
                     break;
                 case Activity.Walk:
-                    if (!OnGround && SepTime > .1f) {
+                    if (!OnGround && SepTime > sepMaxTime) {
                         if (OnWall) {
                             CharActivity = Activity.Slide;
                             slideTime = 0f;
@@ -415,7 +413,7 @@ namespace Afterdeath {
                     }
                     break;
                 case Activity.Run:
-                    if (!OnGround && SepTime > .1f) {
+                    if (!OnGround && SepTime > sepMaxTime) {
                         if (OnWall) {
                             CharActivity = Activity.Slide;
                             slideTime = 0f;
@@ -457,7 +455,7 @@ namespace Afterdeath {
                             body.ApplyForce(jumpForce, body.Position);
                             HandleAir(input, gameTime, ControllingPlayer);
                         } else {
-                            if (SepTime > .1f && !OnGround) {
+                            if (SepTime > sepMaxTime && !OnGround) {
                                 calculateHorSpeedLimit();
                                 CharActivity = Activity.Fall;
                                 fallTime = 0f;

@@ -358,10 +358,10 @@ namespace Afterdeath
                     motor.MotorSpeed = 0f;
                     if (onGround)
                     {
-                        if (this.activity != Activity.Idle && this.activity != 0)
+                        if (this.activity != Activity.Idle && this.activity != Activity.None)
                         {
                             this.activity = Activity.None;
-                            System.Diagnostics.Trace.WriteLine("Activity" + "r" + ":    " + activity.ToString());
+                            System.Diagnostics.Trace.WriteLine("Activityr:    " + activity.ToString());
                         }
                     }
                 }
@@ -374,7 +374,7 @@ namespace Afterdeath
 
         public void Update(InputState input ,GameTime gameTime,ExtendedPlayerIndex? ControllingPlayer)
         {
-            pingContacts(world,radius+ConvertUnits.ToSimUnits((float)sensorLength));
+            pingContacts(world,radius+ConvertUnits.ToSimUnits(sensorLength));
             if (respawnTime < respawnMaxTime)
             {
                 respawnTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
@@ -421,13 +421,13 @@ namespace Afterdeath
                                 if (onWall)
                                 {
                                     this.activity = Activity.Slide;
-                                    System.Diagnostics.Trace.WriteLine("Activity" + "r" + ":    " + activity.ToString());
+                                    System.Diagnostics.Trace.WriteLine("Activityr:    " + activity.ToString());
                                 }
                                 else
                                 {
                                     calculateHorSpeedLimit();
                                     this.activity = Activity.Fall;
-                                    System.Diagnostics.Trace.WriteLine("Activity" + "f" + ":    " + activity.ToString());
+                                    System.Diagnostics.Trace.WriteLine("Activityf:    " + activity.ToString());
                                 }
                             }
                             else 
@@ -442,7 +442,7 @@ namespace Afterdeath
                             if (onWall && !onGround)
                             {
                                 this.activity = Activity.Slide;
-                                System.Diagnostics.Trace.WriteLine("Activity" + "j" + ":    " + activity.ToString());
+                                System.Diagnostics.Trace.WriteLine("Activityj:    " + activity.ToString());
                             }
                             else if (input.IsInputJump(ControllingPlayer) && JumpTime <= jumpMaxTime)
                             {
@@ -454,12 +454,12 @@ namespace Afterdeath
                             {
                                 calculateHorSpeedLimit();
                                 activity = Activity.Fall;
-                                System.Diagnostics.Trace.WriteLine("Activity" + "j" + ":    " + activity.ToString());
+                                System.Diagnostics.Trace.WriteLine("Activityj:    " + activity.ToString());
                             }
                             else if(sepTime==0f && onGround)
                             {
                                 activity = Activity.None;
-                                System.Diagnostics.Trace.WriteLine("Activity" + "j" + ":    " + activity.ToString());
+                                System.Diagnostics.Trace.WriteLine("Activityj:    " + activity.ToString());
                             }
                             break;
                         }
@@ -472,14 +472,14 @@ namespace Afterdeath
                                     activity = Activity.Run;
                                 else
                                     this.activity = Activity.None;
-                                System.Diagnostics.Trace.WriteLine("Activity" + "f" + ":    " + activity.ToString());
+                                System.Diagnostics.Trace.WriteLine("Activityf:    " + activity.ToString());
                             }
                             else 
                             {
                                 if (onWall)
                                 {
                                     this.activity = Activity.Slide;
-                                    System.Diagnostics.Trace.WriteLine("Activity" + "f" + ":    " + activity.ToString());
+                                    System.Diagnostics.Trace.WriteLine("Activityf:    " + activity.ToString());
                                 }
                                 else
                                 {
@@ -496,7 +496,7 @@ namespace Afterdeath
                                     activity = Activity.Run;
                                 else
                                     this.activity = Activity.None;
-                                System.Diagnostics.Trace.WriteLine("Activity" + "s" + ":    " + activity.ToString());
+                                System.Diagnostics.Trace.WriteLine("Activitys:    " + activity.ToString());
                             }
                             else
                             {
@@ -504,7 +504,7 @@ namespace Afterdeath
                                 {
                                     calculateHorSpeedLimit();
                                     this.activity = Activity.Fall;
-                                    System.Diagnostics.Trace.WriteLine("Activity" + "s" + ":    " + activity.ToString());
+                                    System.Diagnostics.Trace.WriteLine("Activitys:    " + activity.ToString());
                                 }
                                 else
                                 {
@@ -542,7 +542,7 @@ namespace Afterdeath
                 spriteBatch.Draw(eyeTexture2, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X), (int)ConvertUnits.ToDisplayUnits(body.Position.Y), 32, 32),
                     null, Color.White,
                     body.Rotation,
-                    Vector2.One * walkSpeed+ Vector2.UnitY*2f,
+                    Vector2.One * 16f+ Vector2.UnitY*2f,
                     SpriteEffects.None, 0);
             }
             else
@@ -550,7 +550,7 @@ namespace Afterdeath
                 spriteBatch.Draw(eyeTexture, new Rectangle((int)ConvertUnits.ToDisplayUnits(body.Position.X), (int)ConvertUnits.ToDisplayUnits(body.Position.Y), 32, 32),
                     null, Color.White,
                     body.Rotation,
-                    Vector2.One * walkSpeed,
+                    Vector2.One * 16f,
                     SpriteEffects.None, 0);
             }
         }
