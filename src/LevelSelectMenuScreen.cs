@@ -115,29 +115,29 @@ namespace Afterdeath
 
                     for (int i = 0; i < mapAngles[selectedLevel].Length; i++)
                     {
-                        float trash = mapAngle - 1.4f;
-                        if (mapAngles[selectedLevel][i] > MathHelper.PiOver2 && trash <= -MathHelper.Pi)
+                        float coneStart = mapAngle - 1.4f;
+                        if (mapAngles[selectedLevel][i] > MathHelper.PiOver2 && coneStart <= -MathHelper.Pi)
                         {
-                            trash = MathHelper.TwoPi + trash;
+                            coneStart = MathHelper.TwoPi + coneStart;
                         }
                         else if (mapAngles[selectedLevel][i] < -MathHelper.PiOver2 && mapAngle >= MathHelper.Pi - 1.4f)
                         {
-                            trash = -MathHelper.TwoPi + trash;
+                            coneStart = -MathHelper.TwoPi + coneStart;
                         }
 
-                        float trashTwo = mapAngle + 1.4f;
-                        if (mapAngles[selectedLevel][i] < -MathHelper.PiOver2 && trashTwo >= MathHelper.Pi)
+                        float coneEnd = mapAngle + 1.4f;
+                        if (mapAngles[selectedLevel][i] < -MathHelper.PiOver2 && coneEnd >= MathHelper.Pi)
                         {
-                            trashTwo = -MathHelper.TwoPi + trashTwo;
+                            coneEnd = -MathHelper.TwoPi + coneEnd;
                         }
                         else if (mapAngles[selectedLevel][i] > MathHelper.PiOver2 && mapAngle <= -(MathHelper.Pi - 1.4f))
                         {
-                            trashTwo = MathHelper.TwoPi + trashTwo;
+                            coneEnd = MathHelper.TwoPi + coneEnd;
                         }
 
-                        if (pointerList[selectedLevel].Contains(worlds.WorldDatas[selectedWorld].LevelDatas[selectedLevel].pointer[i]) && mapAngles[selectedLevel][i] > Math.Min(trash, trashTwo) && mapAngles[selectedLevel][i] < Math.Max(trashTwo, trash))
+                        if (pointerList[selectedLevel].Contains(worlds.WorldDatas[selectedWorld].LevelDatas[selectedLevel].pointer[i]) && mapAngles[selectedLevel][i] > Math.Min(coneStart, coneEnd) && mapAngles[selectedLevel][i] < Math.Max(coneEnd, coneStart))
                         {
-                            distance = Math.Abs(mapAngles[selectedLevel][i] - (trash + trashTwo) / 2);
+                            distance = Math.Abs(mapAngles[selectedLevel][i] - (coneStart + coneEnd) / 2);
                             if (distance < sdistance)
                             {
                                 sdistance = distance;
