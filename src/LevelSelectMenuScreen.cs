@@ -435,8 +435,8 @@ namespace Afterdeath
             data.LevelDatas[9].name = "Soulpit";
             data.LevelDatas[9].positionX = 500; data.LevelDatas[9].positionY = 600; data.LevelDatas[9].pointer = new int[] { 11 }; data.LevelDatas[9].music = new int[] { 1 };
 
-            XmlSerializer dumpST = new XmlSerializer(data.GetType());
-            dumpST.Serialize(Console.Out, data);
+            XmlSerializer serializer = new XmlSerializer(data.GetType());
+            serializer.Serialize(Console.Out, data);
             Console.WriteLine();
         }
         /// <summary>
