@@ -458,8 +458,7 @@ namespace Afterdeath
 
             // wrap the stream in a XmlSerializer object so we can load it
             XmlSerializer serializer = new XmlSerializer(typeof(Worlds));
-            Worlds w = (Worlds)serializer.Deserialize(fstream);
-            worlds = (Worlds)w;
+            worlds = (Worlds)serializer.Deserialize(fstream);
             fstream.Close();
 
             for (int i = 0; i < worlds.WorldDatas.Length; i++)
