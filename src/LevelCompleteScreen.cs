@@ -125,9 +125,9 @@ namespace Afterdeath
                 {
                     int selectedMap = pointerList[selectedLevel][pointerList[selectedLevel].Count - 1];
 
-                    string temp = Path.Combine(Path.GetDirectoryName(typeof(Global).Assembly.Location).Replace("Afterdeath.exe\\", "") + "\\Content\\Levels\\" + (selectedWorld).ToString() + "\\" + (selectedMap + 1) + ".xnb").Replace('\\', Path.DirectorySeparatorChar);
+                    string levelPath = Path.Combine(Path.GetDirectoryName(typeof(Global).Assembly.Location).Replace("Afterdeath.exe\\", "") + "\\Content\\Levels\\" + (selectedWorld).ToString() + "\\" + (selectedMap + 1) + ".xnb").Replace('\\', Path.DirectorySeparatorChar);
                     string songString = Path.Combine(Path.GetDirectoryName(typeof(Global).Assembly.Location) + "\\Content\\Music\\" + (selectedWorld).ToString() + "\\" + Global.mapMusic[selectedMap][rand.Next(Global.mapMusic[selectedMap].Length)].ToString() + ".ogg").Replace('\\', Path.DirectorySeparatorChar);
-                    if (File.Exists(temp))
+                    if (File.Exists(levelPath))
                     {
                         LoadingScreen.Load(ScreenManager, false, ControllingPlayer, new GameplayScreen(selectedWorld, pointerList[selectedLevel][pointerList[selectedLevel].Count-1], Global.playerProgress.WorldDatas[selectedWorld].LevelDatas[pointerList[selectedLevel][pointerList[selectedLevel].Count - 1]].name, @"Levels\" + (selectedWorld).ToString() + @"\" + (pointerList[selectedLevel][pointerList[selectedLevel].Count - 1] + 1).ToString(), Global.worldColors[selectedWorld], new Vector2(0, 64), ScreenManager.krypton, pointerList, songString, character));
                     }
