@@ -133,8 +133,7 @@ namespace Afterdeath
         {
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
 
-            var gdms = ScreenManager.Game.Services.GetService(typeof(IGraphicsDeviceService)) as IGraphicsDeviceService;
-            var deviceManager = gdms as GraphicsDeviceManager;
+            var deviceManager = ScreenManager.Game.Services.GetService(typeof(IGraphicsDeviceService)) as GraphicsDeviceManager;
             if (deviceManager.IsFullScreen != Global.fullscreen)
             {
                 deviceManager.IsFullScreen = Global.fullscreen;
