@@ -212,8 +212,7 @@ namespace Afterdeath
             try
             {
                 XmlSerializer s = new XmlSerializer(typeof(Progress));
-                Progress data = (Progress)s.Deserialize(stream);
-                Global.playerProgress = data;
+                Global.playerProgress = (Progress)s.Deserialize(stream);
             }
             catch
             {
