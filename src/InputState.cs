@@ -432,8 +432,7 @@ namespace Afterdeath
                 state = GamePad.GetState((PlayerIndex)controllingPlayer);
             else
                 state = inputManager.GetGamePad(controllingPlayer.Value).GetState();
-            GamePadThumbSticks stick = state.ThumbSticks;
-            return new Vector2(stick.Left.X, state.ThumbSticks.Left.Y);
+            return new Vector2(state.ThumbSticks.Left.X, state.ThumbSticks.Left.Y);
         }
 
         /// <summary>
@@ -446,8 +445,7 @@ namespace Afterdeath
                 state = GamePad.GetState((PlayerIndex)controllingPlayer);
             else
                 state = inputManager.GetGamePad(controllingPlayer.Value).GetState();
-            GamePadThumbSticks stick = state.ThumbSticks;
-            return new Vector2(stick.Right.X, state.ThumbSticks.Right.Y);
+            return new Vector2(state.ThumbSticks.Right.X, state.ThumbSticks.Right.Y);
         }
 
         /// <summary>
