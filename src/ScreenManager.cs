@@ -126,31 +126,31 @@ namespace Afterdeath
             bool otherScreenHasFocus = !Game.IsActive;
             bool coveredByOtherScreen = false; // Stops things behind popups from updating
 
-            GameScreen screen1;
+            GameScreen currentScreen;
             while (screensToUpdate.Count > 0)
             {
-                screen1 = screensToUpdate[screensToUpdate.Count - 1];
+                currentScreen = screensToUpdate[screensToUpdate.Count - 1];
 
                 screensToUpdate.RemoveAt(screensToUpdate.Count - 1);
 
                 // Update the screen.
-                screen1.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+                currentScreen.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
 
-                if (screen1.ScreenState == ScreenState.TransitionOn ||
-                    screen1.ScreenState == ScreenState.Active)
+                if (currentScreen.ScreenState == ScreenState.TransitionOn ||
+                    currentScreen.ScreenState == ScreenState.Active)
                 {
                     // If this is the first active screen we came across,
                     // give it a chance to handle input.
                     if (!otherScreenHasFocus)
                     {
-                        screen1.HandleInput(input, gameTime);
+                        currentScreen.HandleInput(input, gameTime);
 
                         otherScreenHasFocus = true;
                     }
 
                     // If this is an active non-popup, block the
                     // stuff behind it from updating.
-                    if (!screen1.IsPopup)
+                    if (!currentScreen.IsPopup)
                         coveredByOtherScreen = true;
                 }
             }
