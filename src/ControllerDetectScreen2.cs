@@ -104,10 +104,9 @@ namespace Afterdeath
         /// </summary>
         private bool CheckForRemappedControls()
         {
-            FileAction fileActionLoadOptions = null;
             if(Global.SaveDevice.FileExists(Global.containerName, Global.fileName_controls))
             {
-                Global.SaveDevice.Load(Global.containerName,Global.fileName_controls,fileActionLoadOptions ?? (fileActionLoadOptions = delegate(Stream stream)
+                Global.SaveDevice.Load(Global.containerName,Global.fileName_controls,delegate(Stream stream)
                 {
                     using (StreamReader reader = new StreamReader(stream))
                     {
@@ -127,7 +126,7 @@ namespace Afterdeath
                         }
                     }
 
-                }));
+                });
                 return true;
             }
             return false;
