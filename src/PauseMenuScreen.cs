@@ -62,20 +62,20 @@ namespace Afterdeath
                         howToMenuEntry = new MenuEntry("How To Be Death");
                         break;
 
-                    case Characters.AllSeeingEye:;
+                    case Characters.AllSeeingEye:
                         howToMenuEntry = new MenuEntry("How To Be All-Seeing Eye");
                         break;
 
-                    case Characters.UndeadIcarus:;
+                    case Characters.UndeadIcarus:
                         howToMenuEntry = new MenuEntry("How To Be Undead Icarus");
                         break;
-                    case Characters.SinisterSquirrel:;
+                    case Characters.SinisterSquirrel:
                         howToMenuEntry = new MenuEntry("How To Be Sinister Squirrel");
                         break;
-                    case Characters.SaccharineSaviors:;
+                    case Characters.SaccharineSaviors:
                         howToMenuEntry = new MenuEntry("How To Be Saccharine Saviors");
                         break;
-                    case Characters.TheTraveler:;
+                    case Characters.TheTraveler:
                         howToMenuEntry = new MenuEntry("How To Be The Traveler");
                         break;
                     default:
