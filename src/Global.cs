@@ -37,7 +37,7 @@ namespace Afterdeath {
             RBButton, LBButton,
             StartButton, Done
         }
-        public static Buttons[] remapButtons = new Buttons[9];
+        public static Buttons[] remapButtons = new Buttons[(int)RemapButtonsEnum.Done];
         public static bool remapControls = false;
 
         public static Progress playerProgress;
