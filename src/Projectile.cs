@@ -62,14 +62,14 @@ namespace Afterdeath
             switch (data)
             {
                 case "candy":
-                    this.projObj = BodyFactory.CreateCircle(world, (float)ConvertUnits.ToSimUnits(15), 25.0f, ConvertUnits.ToSimUnits(position));
+                    this.projObj = BodyFactory.CreateCircle(world, ConvertUnits.ToSimUnits(15), 25.0f, ConvertUnits.ToSimUnits(position));
                     this.projObj.Restitution = 0.0f;
                     this.projObj.IsSensor = false;
                     this.projObj.LinearDamping = 1.0f;
                     sfx = new SFXRegion(world, new Rectangle((int)projObj.Position.X, (int)projObj.Position.Y, 576, 416), this.data, objectProperties, soundEffectList, false, false, rand, new Vector2(-0.25f, 0.25f));
                     break;
                 case "volcanic_boulder":
-                    this.projObj = BodyFactory.CreateCircle(world, (float)ConvertUnits.ToSimUnits(15), 5.0f, ConvertUnits.ToSimUnits(position));
+                    this.projObj = BodyFactory.CreateCircle(world, ConvertUnits.ToSimUnits(15), 5.0f, ConvertUnits.ToSimUnits(position));
                     this.projObj.Restitution = 0.75f;
                     this.projObj.IsSensor = false;
                     this.projObj.UserData = "death";
@@ -77,7 +77,7 @@ namespace Afterdeath
                     sfx = new SFXRegion(world, new Rectangle((int)projObj.Position.X, (int)projObj.Position.Y, 704, 480), this.data, objectProperties, soundEffectList, false, false, rand, new Vector2(-0.5f, 0f));
                     break;
                 case "boulder":
-                    this.projObj = BodyFactory.CreateCircle(world, (float)ConvertUnits.ToSimUnits(15), 5.0f, ConvertUnits.ToSimUnits(position));
+                    this.projObj = BodyFactory.CreateCircle(world, ConvertUnits.ToSimUnits(15), 5.0f, ConvertUnits.ToSimUnits(position));
                     this.projObj.Restitution = 0.0f;
                     this.projObj.IsSensor = true;
                     this.projObj.UserData = "death";
@@ -85,7 +85,7 @@ namespace Afterdeath
                     sfx = new SFXRegion(world, new Rectangle((int)projObj.Position.X, (int)projObj.Position.Y, 576, 416), this.data, objectProperties, soundEffectList, false, false, rand, new Vector2(-0.5f, 0f));
                     break;
                 case "arrows":
-                    this.projObj = BodyFactory.CreateCircle(world, (float)ConvertUnits.ToSimUnits(15), 5.0f, ConvertUnits.ToSimUnits(position));
+                    this.projObj = BodyFactory.CreateCircle(world, ConvertUnits.ToSimUnits(15), 5.0f, ConvertUnits.ToSimUnits(position));
                     this.projObj.Restitution = 0.0f;
                     this.projObj.IsSensor = true;
                     this.projObj.UserData = "death";
@@ -93,7 +93,7 @@ namespace Afterdeath
                     sfx = new SFXRegion(world, new Rectangle((int)projObj.Position.X, (int)projObj.Position.Y, 576, 416), "boulder", objectProperties, soundEffectList, false, false, rand, new Vector2(0.4f, 1f));
                     break;
                 case "banshee":
-                    this.projObj = BodyFactory.CreateCircle(world, (float)ConvertUnits.ToSimUnits(15), 5.0f, ConvertUnits.ToSimUnits(position));
+                    this.projObj = BodyFactory.CreateCircle(world, ConvertUnits.ToSimUnits(15), 5.0f, ConvertUnits.ToSimUnits(position));
                     this.projObj.Restitution = 0.0f;
                     this.projObj.IsSensor = true;
                     this.projObj.UserData = "death";
@@ -101,7 +101,7 @@ namespace Afterdeath
                     sfx = new SFXRegion(world, new Rectangle((int)position.X, (int)position.Y, 400, 400), "scream1", objectProperties, soundEffectList, false, false, rand, new Vector2(-0.5f, 1f));
                     break;
                 default:
-                    this.projObj = BodyFactory.CreateCircle(world, (float)ConvertUnits.ToSimUnits(15), 5.0f, ConvertUnits.ToSimUnits(position));
+                    this.projObj = BodyFactory.CreateCircle(world, ConvertUnits.ToSimUnits(15), 5.0f, ConvertUnits.ToSimUnits(position));
                     this.projObj.Restitution = 0.0f;
                     this.projObj.IsSensor = true;
                     this.projObj.UserData = "death";
