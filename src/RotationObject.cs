@@ -46,14 +46,14 @@ namespace Afterdeath {
 
             objectProperties.TryGetValue("diameter", out objProp);
             if (objProp.AsSingle.HasValue) {
-                diameter = (float)objProp.AsSingle.Value;
+                diameter = objProp.AsSingle.Value;
             } else {
                 diameter = 96;
             }
 
             objectProperties.TryGetValue("speed", out objProp);
             if (objProp.AsSingle.HasValue) {
-                speed = (float)objProp.AsSingle.Value;
+                speed = objProp.AsSingle.Value;
             } else {
                 speed = -13;
             }
