@@ -72,7 +72,7 @@ namespace Afterdeath
            objectProperties.TryGetValue("speed", out objProp);
            if (objProp.Value != null)
            {
-               speed = (float)objProp.AsSingle.Value;
+               speed = objProp.AsSingle.Value;
            }
            else
            {
@@ -81,7 +81,7 @@ namespace Afterdeath
            objectProperties.TryGetValue("direction.X", out objProp);
            if (objProp.Value != null)
            {
-               direction.X = (float)objProp.AsSingle.Value;
+               direction.X = objProp.AsSingle.Value;
            }
            else
            {
@@ -90,7 +90,7 @@ namespace Afterdeath
            objectProperties.TryGetValue("direction.Y", out objProp);
            if (objProp.Value != null)
            {
-               direction.Y = (float)objProp.AsSingle.Value;
+               direction.Y = objProp.AsSingle.Value;
            }
            else
            {
