@@ -49,7 +49,7 @@ namespace Afterdeath
                             {
                                 tutorify = true;
                                 this.position = position;
-                                diff = 0.8f - MathHelper.Clamp((float)Math.Abs((angle - tutangle)), 0, 0.8f);
+                                diff = 0.8f - MathHelper.Clamp(Math.Abs((angle - tutangle)), 0, 0.8f);
                             }
                             else
                             {
@@ -62,7 +62,7 @@ namespace Afterdeath
                             {
                                 tutorify = true;
                                 this.position = position;
-                                diff = 0.8f - MathHelper.Clamp((float)Math.Abs((angle - tutangle)), 0, 0.8f); 
+                                diff = 0.8f - MathHelper.Clamp(Math.Abs((angle - tutangle)), 0, 0.8f); 
                             }
                             else
                             {
@@ -75,7 +75,7 @@ namespace Afterdeath
                             {
                                 tutorify = true;
                                 this.position = position;
-                                diff = 0.8f - MathHelper.Clamp((float)Math.Abs((angle - tutangle)), 0, 0.8f);
+                                diff = 0.8f - MathHelper.Clamp(Math.Abs((angle - tutangle)), 0, 0.8f);
                             }
                             else
                             {
@@ -89,7 +89,7 @@ namespace Afterdeath
                             {
                                 tutorify = true;
                                 this.position = position;
-                                diff = 0.8f - MathHelper.Clamp((float)Math.Abs((angle - tutangle)), 0, 0.8f);    
+                                diff = 0.8f - MathHelper.Clamp(Math.Abs((angle - tutangle)), 0, 0.8f);    
                             }
                             else
                             {
@@ -111,7 +111,7 @@ namespace Afterdeath
         {
             if (tutorify)
             {
-                spriteBatch.Draw(white, new Rectangle((int)position.X, (int)position.Y - 20, 5, 20), null, (Color.Green * diff * distance * 0.5f), (float)angle, Vector2.UnitX * 16 + Vector2.UnitY * 280, SpriteEffects.None, 0f);
+                spriteBatch.Draw(white, new Rectangle((int)position.X, (int)position.Y - 20, 5, 20), null, (Color.Green * diff * distance * 0.5f), angle, Vector2.UnitX * 16 + Vector2.UnitY * 280, SpriteEffects.None, 0f);
                 if (region.Height > region.Width)
                 {
                     spriteBatch.Draw(glow, new Rectangle(region.X + region.Width, region.Y + 2, 32 * 6, 32 * 5), null, Color.White * distance, (float)Math.PI / 2, Vector2.Zero, SpriteEffects.None, 0f);
