@@ -235,7 +235,7 @@ namespace Afterdeath
                         body.Rotation = -0.35f;
                         bodyShadow.Angle = -0.35f;
                         bodyShadow.Position = ConvertUnits.ToDisplayUnits(body.Position) + Vector2.UnitX * 7 + Vector2.UnitY * 5; 
-                        motor.MotorSpeed = -50;
+                        motor.MotorSpeed = -runSpeed;
                         effects = SpriteEffects.None;
                     }
                     else
@@ -287,7 +287,7 @@ namespace Afterdeath
                         body.Rotation = -0.35f;
                         bodyShadow.Angle = -0.35f;
                         bodyShadow.Position = ConvertUnits.ToDisplayUnits(body.Position) + Vector2.UnitX*7 + Vector2.UnitY*5;
-                        motor.MotorSpeed = -50;
+                        motor.MotorSpeed = -runSpeed;
                     }
                     else if (direction > 0)
                     {
