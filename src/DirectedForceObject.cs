@@ -18,7 +18,7 @@ namespace Afterdeath
         World world;
         Microsoft.Xna.Framework.Vector2 forceVector;
         Rectangle region;
-        Rectangle texture1, texture2, texture3, texture4;
+        Rectangle texture1, texture2, texture3, ventTexture;
         Texture2D textureSheet;
         SpriteEffects effects;
         List<Rectangle> poofTextureList = new List<Rectangle>();
@@ -38,7 +38,7 @@ namespace Afterdeath
             textureLookup.TryGetValue("updraft1", out texture1);
             textureLookup.TryGetValue("updraft2", out texture2);
             textureLookup.TryGetValue("updraft3", out texture3);
-            textureLookup.TryGetValue("vent", out texture4);
+            textureLookup.TryGetValue("vent", out ventTexture);
             this.random = random;
 
             for (int i = 0; i < region.Height / 16 + 4; i++)
@@ -97,7 +97,7 @@ namespace Afterdeath
                         Color.White * ((poofPositionList[i].Y - region.Y) / (float)region.Height), 0, Vector2.Zero, poofEffectsList[i], 0.71f);
             }
 
-            spriteBatch.Draw(textureSheet, new Rectangle(region.X, region.Y + region.Height - 32, 32, 32), texture4,
+            spriteBatch.Draw(textureSheet, new Rectangle(region.X, region.Y + region.Height - 32, 32, 32), ventTexture,
                         Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.705f);
         }
 
