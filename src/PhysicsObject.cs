@@ -9,7 +9,7 @@ using FarseerPhysics.Factories;
 
 namespace Afterdeath {
     public class PhysicsObject {
-        protected float width, height, restitution, friction, t;
+        protected float width, height, restitution, friction, circleRadius;
 
         public Body body;
         protected Texture2D texture;
@@ -48,7 +48,7 @@ namespace Afterdeath {
         //Blank object, circle-based
         public PhysicsObject(World world, Vector2 position, float radius, float mass) {
             origin = new Vector2(radius, radius);
-            t = radius;
+            circleRadius = radius;
             SetUpPhysics(world, position, radius, mass);
         }
 
