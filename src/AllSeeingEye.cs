@@ -239,7 +239,7 @@ namespace Afterdeath
 
                     if (deathAnimation > 4)
                     {
-                        levelReset2();
+                        respawn();
                     }
                 }
 
@@ -385,7 +385,7 @@ namespace Afterdeath
             deathTime = 0;
         }
 
-        private void levelReset2()
+        private void respawn()
         {
             Position = startPosition;
             eyeball.ResetDynamics();
