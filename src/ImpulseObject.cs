@@ -20,7 +20,7 @@ namespace Afterdeath
         List<Rectangle> textureList = new List<Rectangle>();
 
         float animTime;
-        float animTime2;
+        float launchAnimTime;
         float animInterval;
         int activeTexture;
 
@@ -46,7 +46,7 @@ namespace Afterdeath
             this.textureSheet = textureSheet;
 
             animTime = 0f;
-            animTime2 = 0f;
+            launchAnimTime = 0f;
             animInterval = 0.25f;
   
             textureLookup.TryGetValue("jumpbottom1", out jumppadTexture);
@@ -87,7 +87,7 @@ namespace Afterdeath
             this.textureSheet = textureSheet;
 
             animTime = 0f;
-            animTime2 = 0f;
+            launchAnimTime = 0f;
             animInterval = 0.25f;
 
             textureLookup.TryGetValue("jumpbottom1",out jumppadTexture);
@@ -135,7 +135,7 @@ namespace Afterdeath
 
                 jumppadTexture2 = textureList[3];
 
-                animTime2 = 0f;
+                launchAnimTime = 0f;
 
 
                 if (position.X < visibleArea.X + visibleArea.Width && position.X > visibleArea.X && position.Y < visibleArea.Y + visibleArea.Height && position.Y > visibleArea.Y)
@@ -172,13 +172,13 @@ namespace Afterdeath
 
 
 
-            if (animTime2 > animInterval)
+            if (launchAnimTime > animInterval)
             {
                 jumppadTexture2 = textureList[2];
             }
             else
             {
-                animTime2 += (float)gameTime.ElapsedGameTime.TotalSeconds;
+                launchAnimTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
             }
 
         }
