@@ -293,7 +293,7 @@ namespace Afterdeath
             ExtendedPlayerIndex playerIndex;
 
             if (Global.remapControls)
-                return (IsNewButtonPress(Global.remapButtons[7], controllingPlayer, out playerIndex)); //RightShoulder is remapped at present
+                return (IsNewButtonPress(Global.remapButtons[7], controllingPlayer, out playerIndex)); //LeftShoulder is remapped at present
             else
                 return (IsNewButtonPress(Buttons.LeftShoulder, controllingPlayer, out playerIndex));
         }
@@ -302,7 +302,7 @@ namespace Afterdeath
             ExtendedPlayerIndex playerIndex;
 
             if (Global.remapControls)
-                return (IsNewButtonPress(Global.remapButtons[6], controllingPlayer, out playerIndex));  //LeftShoulder is remapped at present
+                return (IsNewButtonPress(Global.remapButtons[6], controllingPlayer, out playerIndex));  //RightShoulder is remapped at present
             else
                 return (IsNewButtonPress(Buttons.RightShoulder, controllingPlayer, out playerIndex));
         }
@@ -311,7 +311,7 @@ namespace Afterdeath
             ExtendedPlayerIndex playerIndex;
 
             if (Global.remapControls)
-                return (IsNewButtonPress(Global.remapButtons[5], controllingPlayer, out playerIndex));  //RightTrigger is remapped at present
+                return (IsNewButtonPress(Global.remapButtons[5], controllingPlayer, out playerIndex));  //LeftTrigger is remapped at present
             else
                 return (IsNewButtonPress(Buttons.LeftTrigger, controllingPlayer, out playerIndex));
         }
@@ -320,7 +320,7 @@ namespace Afterdeath
             ExtendedPlayerIndex playerIndex;
 
             if (Global.remapControls)
-                return (IsNewButtonPress(Global.remapButtons[4], controllingPlayer, out playerIndex));  //LeftTrigger is remapped at present
+                return (IsNewButtonPress(Global.remapButtons[4], controllingPlayer, out playerIndex));  //RightTrigger is remapped at present
             else
                 return (IsNewButtonPress(Buttons.RightTrigger, controllingPlayer, out playerIndex));
         }
@@ -382,8 +382,8 @@ namespace Afterdeath
         public bool IsInputRun(ExtendedPlayerIndex? controllingPlayer) {
             ExtendedPlayerIndex playerIndex;
             if (Global.remapControls)
-                return (IsButtonPress(Global.remapButtons[4], controllingPlayer, out playerIndex) ||  //Left trigger is remapped at present
-                        IsButtonPress(Global.remapButtons[5], controllingPlayer, out playerIndex));  //Right trigger is remapped at present
+                return (IsButtonPress(Global.remapButtons[4], controllingPlayer, out playerIndex) ||  //Right trigger is remapped at present
+                        IsButtonPress(Global.remapButtons[5], controllingPlayer, out playerIndex));  //Left trigger is remapped at present
             else
                 return (IsButtonPress(Buttons.LeftTrigger, controllingPlayer, out playerIndex) ||
                         IsButtonPress(Buttons.RightTrigger, controllingPlayer, out playerIndex));
@@ -396,7 +396,7 @@ namespace Afterdeath
         public bool IsInputLeftTrigger(ExtendedPlayerIndex? controllingPlayer) {
             ExtendedPlayerIndex playerIndex;
             if (Global.remapControls)
-                return (IsButtonPress(Global.remapButtons[5], controllingPlayer, out playerIndex));  //Right trigger is remapped at present
+                return (IsButtonPress(Global.remapButtons[5], controllingPlayer, out playerIndex));  //Left trigger is remapped at present
             else
                 return (IsButtonPress(Buttons.LeftTrigger, controllingPlayer, out playerIndex));
 
@@ -455,7 +455,7 @@ namespace Afterdeath
             ExtendedPlayerIndex playerIndex;
 
             if (Global.remapControls)
-                return (IsNewButtonPress(Global.remapButtons[2], controllingPlayer, out playerIndex));  //buttons.X is remapped at present
+                return (IsNewButtonPress(Global.remapButtons[2], controllingPlayer, out playerIndex));  //buttons.Y is remapped at present
             else
                 return (IsNewButtonPress(Buttons.Y, controllingPlayer, out playerIndex));
         }
