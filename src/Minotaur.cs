@@ -310,9 +310,9 @@ namespace Afterdeath
             {
                 drawX = wheel.Position.X;
                 if (motor.MotorSpeed > 0)
-                    drawX += respawnMaxTime;
+                    drawX += 0.4f;
                 else if (motor.MotorSpeed < 0)
-                    drawX -= respawnMaxTime;
+                    drawX -= 0.4f;
             
                 spriteBatch.Draw(textureSheet, new Rectangle((int)ConvertUnits.ToDisplayUnits(drawX), (int)(ConvertUnits.ToDisplayUnits(wheel.Position.Y) - upperBodyHeight / 2), 64, 96), sourceTextureList[currentTexture], Color.White, 0f, Vector2.UnitX * 32 + Vector2.UnitY * 48, effects, 0f);
             }
